@@ -1,0 +1,85 @@
+using Singleton;
+using UnityEngine;
+
+public class CanvasBackground : Singleton.Singleton<CanvasBackground>
+{
+    [SerializeField]
+    GameObject whiteBackground;
+
+    int bannerHeightPixels;
+    int canvasMinY;
+    int canvasHeight;
+    int lastScreenHieghtUsed;
+    public float bottomPercentageFree;
+
+    [SerializeField]
+    CameraControl cameraControl;
+
+    public int BannerHeightPixels
+    {
+        get { return bannerHeightPixels; }
+    }
+
+    public int CanvasMinY
+    {
+        get { return canvasMinY; }
+    }
+
+    public int CanvasHeight
+    {
+        get { return canvasHeight; }
+    }
+
+    // Use this for initialization
+    void Awake ()
+    {
+        Screen.fullScreen = false;
+
+        setCanvasSizes();
+    }
+
+    public void setCanvasSizes()
+    {
+        WindowManager.instance.ShowColoringCanvasBackground(true);
+
+        Debug.Log("Screentest height: " + Screen.height);
+
+        lastScreenHieghtUsed = Screen.height;
+
+        whiteBackground.transform.localScale = new Vector3(100000, 100000, 0.1f);
+
+        bannerHeightPixels = Mathf.RoundToInt ((Screen.height / 1000f) * AdvertisingManager.Instance.GetBannerHeight());
+        canvasMinY = bannerHeightPixels + Mathf.RoundToInt((Screen.height - bannerHeightPixels) * (bottomPercentageFree / 100f));
+        canvasHeight = Screen.height - canvasMinY;
+        
+        gameObject.transform.position = new Vector3 (0, canvasMinY, 0);
+
+        Coloring.Instance.handleCanvasSizeChange();
+        MandalaCreator.Instance.changeCanvasSize();
+
+        FillDrawer.Instance.handleCanvasSizeChange();
+        SaveLoad.Instance.handleCanvasSizeChange();
+
+        AdvertisingManager.Instance.setGUIContainerForBannerHeight();
+
+        ZoomContainer.Instance.ResetZoom();
+
+        cameraControl.setCamera();
+
+        RotationCenter.Instance.setInitialPosition(CanvasHeight);
+
+        WindowManager.instance.ShowColoringCanvasBackground(false);
+    }
+
+    public void checkChangedScreenHieght()
+    {
+        if (Screen.height != lastScreenHieghtUsed)
+        {
+            if (WindowManager.instance.ActivePage != "canvas")
+            {
+                Debug.Log("Canvasheight changed");
+                setCanvasSizes();
+            }
+        }
+    }
+}
