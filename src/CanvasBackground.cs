@@ -1,7 +1,6 @@
-using Singleton;
 using UnityEngine;
 
-public class CanvasBackground : Singleton.Singleton<CanvasBackground>
+public class CanvasBackground : Singleton<CanvasBackground>
 {
     [SerializeField]
     GameObject whiteBackground;

@@ -1,13 +1,12 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
-using Singleton;
 using UnityEngine;
 using UnityEngine.UI;
 
 //This is the central class for coloring page. At Clear the page we can create floodfill, the main tool in the app,
 //here the page is build up, floodfill initiated, imediately color loaded at after user acttion, e.g. load drawing, or clear canvas
-public class Coloring : Singleton.Singleton<Coloring> {
+public class Coloring : Singleton<Coloring> {
 
 	[SerializeField]
 	GameObject loadedDrawingGameObject;

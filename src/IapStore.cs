@@ -3,10 +3,9 @@ using UnityEngine.Purchasing;
 
 using System.Collections;
 
-using Singleton;
 
 
-public class IapStore : Singleton.Singleton<IapStore>,
+public class IapStore : Singleton<IapStore>,
 IStoreListener
 {
     //The ID's of the products

@@ -448,7 +448,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
 
         // Lock state is only set when in-app purchases are active and premium is not bought;
         // otherwise the prefab's default stands.
-        if (Singleton<ColoringPageStore>.Instance.ActiveStoreMode != BillingType.NoInapps && !Singleton<ColoringPageStore>.Instance.IsPremiumBought)
+        if (Singleton<ColoringPageStore>.Instance.ActiveStoreMode != StoreMode.AddsOnly && !Singleton<ColoringPageStore>.Instance.IsPremiumBought)
         {
             // User designs are never locked.
             if (!SettingsTheme.unlockedColoringPages.Contains(name) && !isCreateMandala)

@@ -3,7 +3,6 @@ using UnityEngine;
 using DG.Tweening;
 using UnityEngine.UI;
 using UnityEngine.EventSystems;
-using HedgehogTeam.EasyTouch;
 
 public class StampObject : MonoBehaviour
 {

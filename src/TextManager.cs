@@ -891,6 +891,8 @@ public class TextManager : Singleton<TextManager> {
         // The first preview already exists in the panel; only its font is set here, without the
         // outline material.
         textComponent.font = latinFonts[0];
+        // The first font is the one chosen until the user picks another.
+        activeFont = latinFonts[0];
 
         // initialize subsequent fontMother-templates prefabs
         for (int i = 1; i < latinFonts.Length; i++) {

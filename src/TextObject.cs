@@ -3,8 +3,6 @@ using UnityEngine.UI;
 using System.Collections;
 using TMPro;
 using DG.Tweening;
-using Vectrosity;
-using DG.Tweening.Core;
 
 public class TextObject : MonoBehaviour 
 {
@@ -439,7 +437,7 @@ public class TextObject : MonoBehaviour
         if (DrawerMain.Instance.ActiveDrawingMode != DrawingModes.text)
             return;
 
-        TextManager.Instance.ActivateTextEditMode(this);
+        TextManager.Instance.ActivateTextEditMode(this, false);
         OnDoubleClickHandleKeyboard();
     }
 

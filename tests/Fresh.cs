@@ -1,0 +1,89 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Runtime.ExceptionServices;
+using System.Runtime.Loader;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+/// <summary>
+/// Each run of the game is fresh, as a new process is on a phone: the test body runs in its own
+/// load context, with its own copy of the game, the stand-ins and the host, and so their static
+/// state.
+/// </summary>
+public static class Fresh
+{
+    static readonly string[] own = { "Stubs", "Game", "Host", "Tests" };
+
+    sealed class Context : AssemblyLoadContext
+    {
+        public Context() : base(isCollectible: true) { }
+
+        protected override Assembly Load(AssemblyName name) =>
+            own.Contains(name.Name) ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
+    }
+
+    public static void Run(Action body) => Invoke(body.Method);
+
+    public static void Run(Action<string> body, string argument) => Invoke(body.Method, argument);
+
+    static void Invoke(MethodInfo method, params object[] args)
+    {
+        var context = new Context();
+        try
+        {
+            Assembly tests = context.LoadFromAssemblyName(new AssemblyName("Tests"));
+            MethodInfo body = tests.GetType(method.DeclaringType.FullName)
+                .GetMethod(method.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
+            body.Invoke(null, args);
+        }
+        catch (TargetInvocationException e)
+        {
+            ExceptionDispatchInfo.Capture(e.InnerException).Throw();
+        }
+        finally
+        {
+            Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
+            context.Unload();
+        }
+    }
+}
+
+/// <summary>One start of the host, inside a fresh context: its printed output and its commands.</summary>
+public sealed class Game
+{
+    public readonly Host Host = new Host();
+    public readonly string Data;
+    readonly StringWriter output = new StringWriter();
+
+    public static string NewFolder()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "coloring-tests", Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(dir);
+        return dir;
+    }
+
+    Game(string data, string[] args)
+    {
+        Data = data;
+        Console.SetOut(output);
+        Host.Configure(new[] { "--data", data, "--resources", Path.Combine(AppContext.BaseDirectory, "Resources") }.Concat(args).ToArray());
+        Host.Start();
+    }
+
+    /// <summary>Starts the game with a data folder of its own, or the given one.</summary>
+    public static Game Start(string data = null, params string[] args) => new Game(data ?? NewFolder(), args);
+
+    public string Output => output.ToString();
+
+    public Game Do(params string[] commands)
+    {
+        foreach (string command in commands) Host.Run(command);
+        return this;
+    }
+
+    /// <summary>Fails when the run printed an exception.</summary>
+    public void AssertNoException() => Assert.DoesNotContain("Exception", Output);
+}
