@@ -17,6 +17,10 @@ public class LineDrawer : MonoBehaviour, IDrawer
     [SerializeField]
     private float maxLineWidthOfScreenHeight = 0.03f;
 
+    /// <summary>The creator's lines are the design's page: as a page's lines, they lie above fills and strokes.</summary>
+    [SerializeField]
+    private int designSortingOrder = 10000;
+
     private int lineThicknessRelativePercentage = 50;
     private Color curColor = Color.black;
     private int strokeNumber;
@@ -88,7 +92,7 @@ public class LineDrawer : MonoBehaviour, IDrawer
             lineRenderer.endWidth = width;
             lineRenderer.startColor = color;
             lineRenderer.endColor = color;
-            lineRenderer.sortingOrder = sortingOrder;
+            lineRenderer.sortingOrder = IsMandalaPencil ? designSortingOrder : sortingOrder;
             lineRenderer.positionCount = 1;
             lineRenderer.SetPosition(0, points[i]);
             currentLines.Add(lineRenderer);
