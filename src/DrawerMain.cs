@@ -412,6 +412,10 @@ public class DrawerMain : Singleton<DrawerMain>
                     else
                     {
                         textDrawer.DrawBegin(position, ++sortingOrder);
+                        // As the stamp bar does for a new stamp: the snapshot that later changes
+                        // of this edit session are compared with.
+                        TextObject newText = Singleton<TextManager>.Instance.TextInEditMode;
+                        newText.StartCoroutine(newText.CreateUndoStackObject());
                         textCreated = true;
                     }
                 }
