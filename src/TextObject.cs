@@ -906,7 +906,7 @@ public class TextObject : MonoBehaviour
         Vector3 originalPosition = textContainerRect.localPosition;
         yield return null;
         yield return null;
-        temporaryUndoStackObject = new TextUndoStackObject(originalPosition, toolsetRect.localScale, textContainerRect.sizeDelta, textContainerRect.eulerAngles.z,
+        temporaryUndoStackObject = new TextUndoStackObject(originalPosition, textContainerRect.localScale, textContainerRect.sizeDelta, textContainerRect.eulerAngles.z,
                                                             textField.color, textField.font.name, (int)textField.fontStyle, textField.GetParsedText(), 
                                                             IsNonLatin, FontMotherBackgroundImage, SortingOrder);
     }
@@ -935,7 +935,7 @@ public class TextObject : MonoBehaviour
         yield return null;
         if (!pInstantiating)
         {
-            temporaryUndoStackObject = new TextUndoStackObject(originalPosition, toolsetRect.localScale, textContainerRect.sizeDelta, textContainerRect.eulerAngles.z,
+            temporaryUndoStackObject = new TextUndoStackObject(originalPosition, textContainerRect.localScale, textContainerRect.sizeDelta, textContainerRect.eulerAngles.z,
                                                             textField.color, textField.font.name, (int)textField.fontStyle, textField.GetParsedText(), 
                                                             IsNonLatin, FontMotherBackgroundImage, SortingOrder);
         }
