@@ -459,12 +459,12 @@ public class WindowManager : MonoBehaviour {
 		}
 
 		// The fallback never shows both Facebook buttons, and never a button that is already on
-		// screen except no ads, which is only counted again.
+		// screen.
 		if (numberOfButtonsSet < 3 && !reviewIsTooSlow && !ReviewButton.activeSelf) {
 			ReviewButton.SetActive (true);
 			numberOfButtonsSet++;
 		}
-		if (numberOfButtonsSet < 3 && !disableIAP) {
+		if (numberOfButtonsSet < 3 && !disableIAP && !NoAdsButton.activeSelf) {
 			NoAdsButton.SetActive (true);
 			numberOfButtonsSet++;
 		}
