@@ -19,7 +19,9 @@ public static class Fresh
 
     sealed class Context : AssemblyLoadContext
     {
-        public Context() : base(isCollectible: true) { }
+        // Not collectible: XmlSerializer's generated code (SaveLoad's List<StampSaveObject>) cannot
+        // refer to types of a collectible context.
+        public Context() : base(isCollectible: false) { }
 
         protected override Assembly Load(AssemblyName name) =>
             own.Contains(name.Name) ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
@@ -37,7 +39,8 @@ public static class Fresh
             Assembly tests = context.LoadFromAssemblyName(new AssemblyName("Tests"));
             MethodInfo body = tests.GetType(method.DeclaringType.FullName)
                 .GetMethod(method.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-            body.Invoke(null, args);
+            // BinaryFormatter (SaveLoad.LoadStamps) resolves the game's types in this run's context.
+            using (context.EnterContextualReflection()) body.Invoke(null, args);
         }
         catch (TargetInvocationException e)
         {
@@ -46,7 +49,6 @@ public static class Fresh
         finally
         {
             Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
-            context.Unload();
         }
     }
 }
