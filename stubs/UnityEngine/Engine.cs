@@ -135,8 +135,11 @@ namespace UnityEngine
         static List<MonoBehaviour> ActiveBehaviours() =>
             AllObjects().Where(g => g.activeInHierarchy).SelectMany(g => g.Components).OfType<MonoBehaviour>().Where(b => b.enabled).ToList();
 
-        /// <summary>One frame: Start where due, Update, the coroutines, the tweens, then the destroys.</summary>
-        public static void Frame()
+        /// <summary>
+        /// One frame: Start where due, the frame's input events (the event system's part), Update,
+        /// the coroutines, the tweens, then the destroys.
+        /// </summary>
+        public static void Frame(Action input = null)
         {
             frameCount++;
             time += FrameTime;
@@ -147,6 +150,7 @@ namespace UnityEngine
                 b.started = true;
                 Call(b, "Start");
             }
+            input?.Invoke();
             foreach (MonoBehaviour b in behaviours)
                 if (b.started && !b.destroyed && b.enabled && b.gameObject.activeInHierarchy) Call(b, "Update");
             foreach (MonoBehaviour b in ActiveBehaviours())
