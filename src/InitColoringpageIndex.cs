@@ -748,7 +748,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
 
     /// <summary>
     /// Hides the gallery button only if no PNG is in the save root, the created coloured page
-    /// folder or the clear folder; it never shows the button again.
+    /// folder, the clear folder or the mystery folder; it never shows the button again.
     /// </summary>
     private static void setStatusGalleryButton()
     {
@@ -792,6 +792,18 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
         if (deactivateGallery)
         {
             currentfiles = Directory.GetFileSystemEntries(MonkeysPath.SavingDataPath + "/" + Singleton<SaveLoad>.Instance.SubDirectoryClear);
+            foreach (string s in currentfiles)
+            {
+                if (s.Substring(s.Length - 3).ToLower() == "png")
+                {
+                    deactivateGallery = false;
+                    break;
+                }
+            }
+        }
+        if (deactivateGallery)
+        {
+            currentfiles = Directory.GetFileSystemEntries(MonkeysPath.SavingDataPath + "/" + Singleton<SaveLoad>.Instance.SubDirectoryMystery);
             foreach (string s in currentfiles)
             {
                 if (s.Substring(s.Length - 3).ToLower() == "png")
