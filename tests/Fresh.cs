@@ -39,7 +39,8 @@ public static class Fresh
             Assembly tests = context.LoadFromAssemblyName(new AssemblyName("Tests"));
             MethodInfo body = tests.GetType(method.DeclaringType.FullName)
                 .GetMethod(method.Name, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic);
-            body.Invoke(null, args);
+            // BinaryFormatter (SaveLoad.LoadStamps) resolves the game's types in this run's context.
+            using (context.EnterContextualReflection()) body.Invoke(null, args);
         }
         catch (TargetInvocationException e)
         {
