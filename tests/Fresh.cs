@@ -19,7 +19,8 @@ public static class Fresh
 
     sealed class Context : AssemblyLoadContext
     {
-        public Context() : base(isCollectible: true) { }
+        // Not collectible: XmlSerializer (the saves) cannot make its serializers for a collectible one.
+        public Context() : base(isCollectible: false) { }
 
         protected override Assembly Load(AssemblyName name) =>
             own.Contains(name.Name) ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
@@ -46,7 +47,6 @@ public static class Fresh
         finally
         {
             Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
-            context.Unload();
         }
     }
 }
