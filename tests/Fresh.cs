@@ -17,9 +17,11 @@ public static class Fresh
 {
     static readonly string[] own = { "Stubs", "Game", "Host", "Tests" };
 
+    // Not collectible: XmlSerializer (SaveLoad's stamp and text lists) cannot generate its code
+    // for types of a collectible context.
     sealed class Context : AssemblyLoadContext
     {
-        public Context() : base(isCollectible: true) { }
+        public Context() : base(isCollectible: false) { }
 
         protected override Assembly Load(AssemblyName name) =>
             own.Contains(name.Name) ? LoadFromAssemblyPath(Path.Combine(AppContext.BaseDirectory, name.Name + ".dll")) : null;
@@ -46,7 +48,6 @@ public static class Fresh
         finally
         {
             Console.SetOut(new StreamWriter(Console.OpenStandardOutput()) { AutoFlush = true });
-            context.Unload();
         }
     }
 }
