@@ -4,8 +4,8 @@ using UnityEngine;
 /// <summary>
 /// Strokes of the pencil, the eraser (white) and the mandala creator's pencil, as LineRenderers inside
 /// the zoom container. A stroke's lines are named by one prefix and a number, so undo can remove the
-/// whole stroke; in the creator a stroke is drawn in rotational (and mirrored) copies, on the layer
-/// CreatedColoringPage.
+/// whole stroke; in the creator a stroke is drawn in black, in rotational (and mirrored) copies, on
+/// the layer CreatedColoringPage.
 /// </summary>
 public class LineDrawer : MonoBehaviour, IDrawer
 {
@@ -79,7 +79,8 @@ public class LineDrawer : MonoBehaviour, IDrawer
         strokeNumber++;
         currentPrefix = "Line" + strokeNumber + "_";
         float width = Screen.height * maxLineWidthOfScreenHeight * lineThicknessRelativePercentage / 100f * zoomScale;
-        Color color = IsEraser ? Color.white : curColor;
+        // The creator's design becomes a page, whose lines are black: a light line would not bound a fill.
+        Color color = IsEraser ? Color.white : IsMandalaPencil ? Color.black : curColor;
         Vector3[] points = strokePoints(touchPosition);
         for (int i = 0; i < points.Length; i++)
         {
