@@ -11,7 +11,7 @@ using StbImageWriteSharp;
 namespace UnityEngine
 {
     public enum TextureFormat { Alpha8, RGB24, ARGB32, RGBA32 }
-    public enum FilterMode { Point, Bilinear, Trilinear }
+    public enum FilterMode { Point, Bilinear }
     public enum TextureWrapMode { Repeat, Clamp }
 
     public class Texture : Object
@@ -53,8 +53,6 @@ namespace UnityEngine
             for (int i = 0; i < colors.Length; i++) pixels[i] = Fit(colors[i]);
         }
 
-        public Color GetPixel(int x, int y) => pixels[Mathf.Clamp(y, 0, height - 1) * width + Mathf.Clamp(x, 0, width - 1)];
-        public void SetPixel(int x, int y, Color color) => pixels[y * width + x] = Fit(color);
 
         Color32 Fit(Color32 c)
         {
@@ -257,6 +255,5 @@ namespace UnityEngine
         static readonly string[] names = { "Default", "TransparentFX", "Ignore Raycast", "", "Water", "UI", "", "", "Stamp", "TextArea", "CreatedColoringPage" };
 
         public static int NameToLayer(string layerName) => Array.IndexOf(names, layerName);
-        public static string LayerToName(int layer) => layer >= 0 && layer < names.Length ? names[layer] : "";
     }
 }

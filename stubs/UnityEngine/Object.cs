@@ -163,7 +163,6 @@ namespace UnityEngine
                     Engine.Call(mb, value ? "OnEnable" : "OnDisable");
             }
         }
-        public bool isActiveAndEnabled => enabled && gameObject.activeInHierarchy;
     }
 
     public class MonoBehaviour : Behaviour
@@ -184,8 +183,6 @@ namespace UnityEngine
             foreach (var co in coroutines) co.done = true;
             coroutines.Clear();
         }
-
-        public static void print(object message) => Debug.Log(message);
     }
 
     public class YieldInstruction { }

@@ -8,10 +8,10 @@ using System.Linq;
 
 namespace UnityEngine
 {
-    public enum RuntimePlatform { Android, IPhonePlayer, WP8Player, WindowsPlayer }
+    public enum RuntimePlatform { Android, IPhonePlayer, WP8Player }
     public enum NetworkReachability { NotReachable, ReachableViaCarrierDataNetwork, ReachableViaLocalAreaNetwork }
     public enum SystemLanguage { Chinese, Dutch, English, French, German, Italian, Portuguese, Russian, Spanish, Unknown }
-    public enum KeyCode { None, Escape }
+    public enum KeyCode { Escape }
     public enum TouchPhase { Began, Moved, Stationary, Ended, Canceled }
 
     public static class Screen
@@ -52,7 +52,6 @@ namespace UnityEngine
     {
         public int fingerId;
         public Vector2 position;
-        public Vector2 deltaPosition;
         public TouchPhase phase;
     }
 
