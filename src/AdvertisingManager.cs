@@ -83,12 +83,13 @@ public class AdvertisingManager : Singleton<AdvertisingManager>
     }
 
     /// <summary>
-    /// Hides the banner; on the index the canvas takes the banner's room at once.
+    /// Hides the banner; off the canvas the canvas takes the banner's room at once.
     /// </summary>
     public void RemoveAllAds()
     {
         showBanner(false);
-        if (WindowManager.instance.ActivePage == "index")
+        string page = WindowManager.instance.ActivePage;
+        if (page != "canvas" && page != "mandalacreator")
         {
             Singleton<CanvasBackground>.Instance.setCanvasSizes();
         }
