@@ -42,8 +42,7 @@ public class CanvasToolsTests
 
     static Color32 Pixel(string png, int x, int y)
     {
-        var texture = new Texture2D(2, 2);
-        texture.LoadImage(File.ReadAllBytes(png));
+        Texture2D texture = Game.Image(png);
         return texture.GetPixels32()[y * texture.width + x];
     }
 

@@ -38,10 +38,7 @@ public class ColoringTests
     /// <summary>The main camera's render (the host's shot) at the given screen points.</summary>
     static Color32[] Shot(Game game, params Vector2[] points)
     {
-        string file = Path.Combine(game.Data, "shot.png");
-        game.Do("shot " + file);
-        var shot = new Texture2D(1, 1);
-        shot.LoadImage(File.ReadAllBytes(file));
+        Texture2D shot = game.Shot();
         Color32[] pixels = shot.GetPixels32();
         return points.Select(p => pixels[(int)p.y * shot.width + (int)p.x]).ToArray();
     }

@@ -4,6 +4,7 @@ using System.Linq;
 using System.Reflection;
 using System.Runtime.ExceptionServices;
 using System.Runtime.Loader;
+using UnityEngine;
 using Xunit;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -84,6 +85,22 @@ public sealed class Game
     {
         foreach (string command in commands) Host.Run(command);
         return this;
+    }
+
+    /// <summary>An image file decoded into a texture, its pixels bottom row first.</summary>
+    public static Texture2D Image(string file)
+    {
+        var texture = new Texture2D(1, 1);
+        Assert.True(texture.LoadImage(File.ReadAllBytes(file)));
+        return texture;
+    }
+
+    /// <summary>The main camera's render, as the host's shot writes it.</summary>
+    public Texture2D Shot()
+    {
+        string file = Path.Combine(NewFolder(), "shot.png");
+        Do("shot " + file);
+        return Image(file);
     }
 
     /// <summary>Fails when the run printed an exception.</summary>

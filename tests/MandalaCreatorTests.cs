@@ -16,14 +16,7 @@ public class MandalaCreatorTests
     static readonly Color32 Grey = new Color32(204, 204, 204, 255), Red = new Color32(230, 26, 26, 255);
 
     /// <summary>The main camera's render, bottom row first.</summary>
-    static Color32[] Shot(Game game)
-    {
-        string file = Path.Combine(Game.NewFolder(), "shot.png");
-        game.Do("shot " + file);
-        var texture = new Texture2D(1, 1);
-        texture.LoadImage(File.ReadAllBytes(file));
-        return texture.GetPixels32();
-    }
+    static Color32[] Shot(Game game) => game.Shot().GetPixels32();
 
     static Color32 At(Color32[] shot, int x, int y) => shot[y * Screen.width + x];
 
@@ -120,8 +113,7 @@ public class MandalaCreatorTests
         Assert.True(first.IsCreatedMandala);
 
         // The design holds the strokes (canvas y = screen y - 312), not the helper lines.
-        var design = new Texture2D(1, 1);
-        design.LoadImage(File.ReadAllBytes(Path.Combine(game.Data, "createdMandala", files[0])));
+        Texture2D design = Game.Image(Path.Combine(game.Data, "createdMandala", files[0]));
         Assert.Equal(Black, design.GetPixels32()[(950 - 312) * 720 + 270]);
         Assert.Equal(0, design.GetPixels32()[(1100 - 312) * 720 + 360].a);
     }

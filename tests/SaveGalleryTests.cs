@@ -34,8 +34,7 @@ public class SaveGalleryTests
 
     static Color32 Pixel(string file, int x, int y, out Texture2D texture)
     {
-        texture = new Texture2D(1, 1);
-        texture.LoadImage(File.ReadAllBytes(file));
+        texture = Game.Image(file);
         return texture.GetPixels32()[y * texture.width + x];
     }
 

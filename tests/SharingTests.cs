@@ -30,13 +30,6 @@ public class SharingTests
 
     static bool Active(string path) => Host.Find(path).activeSelf;
 
-    static Texture2D Jpeg(string file)
-    {
-        var texture = new Texture2D(1, 1);
-        Assert.True(texture.LoadImage(File.ReadAllBytes(file)));
-        return texture;
-    }
-
     [Fact] public void StartShowsShareButtonsOfInstalledApps() => Fresh.Run(StartShowsShareButtonsOfInstalledAppsBody);
     static void StartShowsShareButtonsOfInstalledAppsBody()
     {
@@ -99,7 +92,7 @@ public class SharingTests
         // from x 14 and y 312 of the screen.
         string jpeg = Assert.Single(Directory.GetFiles(Path.Combine(game.Data, "tempshare")));
         Assert.EndsWith("my-artwork-5.jpg", jpeg);
-        Texture2D picture = Jpeg(jpeg);
+        Texture2D picture = Game.Image(jpeg);
         Assert.Equal((691, 933), (picture.width, picture.height));
         Color32 left = picture.GetPixels32()[(800 - 312) * 691 + 250 - 14], right = picture.GetPixels32()[(800 - 312) * 691 + 470 - 14];
         Assert.True(right.r > 240 && right.g > 240 && right.b > 240);
@@ -137,7 +130,7 @@ public class SharingTests
             "intent: chooser \"Share\" action=android.intent.action.SEND type=image/jpeg text=\"" + Message + "\" stream=file://" + temp + " file=" + temp,
             "intent: action=android.intent.action.SEND type=image/jpeg package=" + Twitter + " text=\"" + Message + "\" stream=file://" + saved + " file=" + saved,
         }, Intents(game));
-        Assert.Equal(Singleton<SaveLoad>.Instance.sharingTexture.width, Jpeg(temp).width);
+        Assert.Equal(Singleton<SaveLoad>.Instance.sharingTexture.width, Game.Image(temp).width);
     }
 
     [Fact] public void PuzzleFromCanvasAfterDownload() => Fresh.Run(PuzzleFromCanvasBody);
@@ -153,7 +146,7 @@ public class SharingTests
         Assert.Contains("url: market://details?id=com.test.jigsaw&", game.Output);
         string sent = Assert.Single(Intents(game));
         Assert.Contains(" package=com.test.jigsaw ", sent);
-        Texture2D picture = Jpeg(sent.Substring(sent.IndexOf(" file=") + 6));
+        Texture2D picture = Game.Image(sent.Substring(sent.IndexOf(" file=") + 6));
         Assert.Equal((720, 917), (picture.width, picture.height));
         // A second focus sends nothing more; with the app installed the button sends at once.
         game.Do("focus", "frames 2");
