@@ -16,7 +16,7 @@ using Xunit;
 /// </summary>
 public static class Fresh
 {
-    static readonly string[] own = { "Stubs", "Game", "Host", "Tests" };
+    static readonly string[] own = { "Stubs", "Assembly-CSharp", "Host", "Tests" };
 
     // Not collectible: XmlSerializer (SaveLoad's stamp and text lists) cannot generate its code
     // for types of a collectible context.
@@ -61,6 +61,12 @@ public sealed class Game
     public readonly string Data;
     readonly StringWriter output = new StringWriter();
 
+    /// <summary>
+    /// Frames for a way back to the index to end: the save, and the interstitial that the ad
+    /// network shows online for 60 frames.
+    /// </summary>
+    public const string AdClosed = "frames 64";
+
     public static string NewFolder()
     {
         string dir = Path.Combine(Path.GetTempPath(), "coloring-tests", Guid.NewGuid().ToString("N"));
@@ -84,6 +90,14 @@ public sealed class Game
     public Game Do(params string[] commands)
     {
         foreach (string command in commands) Host.Run(command);
+        return this;
+    }
+
+    /// <summary>Waits for the analytics: Firebase's dependency check answers on another thread, and events before it are dropped.</summary>
+    public Game AnalyticsReady()
+    {
+        FieldInfo ready = typeof(Tracking).GetField("isFireBaseInitialized", BindingFlags.NonPublic | BindingFlags.Instance);
+        Assert.True(System.Threading.SpinWait.SpinUntil(() => (bool)ready.GetValue(Tracking.Instance), 5000));
         return this;
     }
 

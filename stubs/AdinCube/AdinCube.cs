@@ -1,10 +1,33 @@
-// Stand-in for the AdinCube ad network: no ad is ever ready, so no interstitial or rewarded video
-// shows and their events never fire; banner requests are printed as "ads: ...".
+// Stand-in for the AdinCube ad network: an interstitial or a rewarded video is ready when the device
+// is online and none is offline. A shown ad stays on screen for one second of frames (60), then the
+// user closes the interstitial (OnAdHidden) or watches the video to its end (OnAdCompleted). Banner
+// requests and ads are printed as "ads: ...".
 using System;
+using UnityEngine;
 
 public static class AdinCube
 {
+    const int framesOnScreen = 60;
+
     public static void SetAndroidAppKey(string appKey) { }
+
+    static bool online => Application.internetReachability != NetworkReachability.NotReachable;
+
+    /// <summary>Prints the ad, and after framesOnScreen frames how it ended, then raises its event.</summary>
+    static void show(string ad, string end, Action raise)
+    {
+        Console.WriteLine("ads: " + ad + " show");
+        int framesLeft = framesOnScreen;
+        Action step = null;
+        step = () =>
+        {
+            if (--framesLeft > 0) return;
+            Engine.LateFrame -= step;
+            Console.WriteLine("ads: " + ad + " " + end);
+            raise();
+        };
+        Engine.LateFrame += step;
+    }
 
     public static class Banner
     {
@@ -16,15 +39,15 @@ public static class AdinCube
     {
         public static event Action OnAdHidden;
         public static void Init() { }
-        public static bool IsReady() => false;
-        public static void Show() { }
+        public static bool IsReady() => online;
+        public static void Show() => show("interstitial", "hidden", () => OnAdHidden?.Invoke());
     }
 
     public static class Rewarded
     {
         public static event Action OnAdCompleted;
         public static void Fetch() { }
-        public static bool IsReady() => false;
-        public static void Show() { }
+        public static bool IsReady() => online;
+        public static void Show() => show("rewarded", "completed", () => OnAdCompleted?.Invoke());
     }
 }
