@@ -83,7 +83,8 @@ public class AdvertisingManager : Singleton<AdvertisingManager>
     }
 
     /// <summary>
-    /// Hides the banner; off the canvas the canvas takes the banner's room at once.
+    /// Hides the banner; off the canvas the canvas takes the banner's room at once, on the canvas
+    /// or in the creator at the next page switch.
     /// </summary>
     public void RemoveAllAds()
     {

@@ -72,7 +72,8 @@ public class CanvasBackground : Singleton<CanvasBackground>
 
     public void checkChangedScreenHieght()
     {
-        if (Screen.height != lastScreenHieghtUsed)
+        // Removing the ads on the canvas leaves the banner's room until the next page switch.
+        if (Screen.height != lastScreenHieghtUsed || bannerHeightPixels != Mathf.RoundToInt((Screen.height / 1000f) * AdvertisingManager.Instance.GetBannerHeight()))
         {
             if (WindowManager.instance.ActivePage != "canvas")
             {

@@ -235,6 +235,7 @@ public class DrawerMain : Singleton<DrawerMain>
     public void ChangeDrawingModeToEraser()
     {
         setDrawingMode(DrawingModes.eraser);
+        Singleton<Tracking>.Instance.logRemovePencilAction("Eraser was chosen");
     }
 
     /// <summary>pActivateButton also turns the stamp tool's button on.</summary>
@@ -294,6 +295,10 @@ public class DrawerMain : Singleton<DrawerMain>
                 break;
             case DrawingModes.text:
                 showSelectBar.DoShowBar("fontbar");
+                break;
+            case DrawingModes.mandala:
+                // the creator's pencil draws in black: no bar to choose a colour
+                showSelectBar.DoShowBar("none");
                 break;
             default:
                 showSelectBar.DoShowBar("colorbar");

@@ -127,6 +127,7 @@ public class MandalaCreator : Singleton<MandalaCreator>
     public void CreateColoringPage()
     {
         PopupManager.instance.CloseAllPopups();
+        Singleton<Tracking>.Instance.logMandalaCreator("Mandala was made a coloring page");
         Singleton<Coloring>.Instance.ShowColoringPageFromCreator();
     }
 
@@ -147,12 +148,14 @@ public class MandalaCreator : Singleton<MandalaCreator>
     {
         PopupManager.instance.CloseAllPopups();
         Singleton<SaveLoad>.Instance.SaveCreatedMandala();
+        Singleton<Tracking>.Instance.logMandalaCreator("Mandala was saved");
         leaveCreator();
     }
 
     public void handleNoButtonOnSavePopup()
     {
         PopupManager.instance.CloseAllPopups();
+        Singleton<Tracking>.Instance.logMandalaCreator("Mandala was discarded");
         leaveCreator();
     }
 

@@ -2,8 +2,8 @@ using System;
 using UnityEngine;
 
 /// <summary>
-/// Android runtime permissions: GrantPermission checks the permission with the current activity and
-/// answers through PermissionRequestCallback.
+/// Android runtime permissions: GrantPermission checks the permission with the current activity
+/// (from API 23 on; below, it is granted) and answers through PermissionRequestCallback.
 /// </summary>
 public static class PermissionManager
 {
@@ -17,10 +17,17 @@ public static class PermissionManager
 
     public static Action<bool> PermissionRequestCallback;
 
+    /// <summary>Runtime permissions exist from API 23 on; below, the manifest's are granted at install.</summary>
+    private const int RUNTIME_PERMISSIONS_API = 23;
+
     public static void GrantPermission(AndroidPermission permission)
     {
-        AndroidJavaObject activity = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
-        bool granted = activity.Call<int>("checkSelfPermission", "android.permission." + permission) == PERMISSION_GRANTED;
+        bool granted = true;
+        if (Sharing.AndroidVersionCode() >= RUNTIME_PERMISSIONS_API)
+        {
+            AndroidJavaObject activity = new AndroidJavaClass("com.unity3d.player.UnityPlayer").GetStatic<AndroidJavaObject>("currentActivity");
+            granted = activity.Call<int>("checkSelfPermission", "android.permission." + permission) == PERMISSION_GRANTED;
+        }
         Debug.Log("Unitytest: permission " + permission + (granted ? " granted" : " denied"));
         if (PermissionRequestCallback != null)
         {

@@ -1,3 +1,4 @@
+using System.Collections;
 using System.Collections.Generic;
 using UnityEngine;
 
@@ -135,7 +136,7 @@ public class PopupManager : MonoBehaviour
     }
 
     /// <summary>
-    /// The explanation of zooming shows once, the first time a canvas opens.
+    /// The explanation of zooming shows once, the first time a canvas opens and keeps it on screen.
     /// </summary>
     public void ShowZoomExplain(bool show)
     {
@@ -145,8 +146,21 @@ public class PopupManager : MonoBehaviour
         }
         else if (!PlayerPrefs.HasKey("zoomExplainShown"))
         {
-            PlayerPrefs.SetInt("zoomExplainShown", 1);
             OpenPopup(PopupType.ZoomExplain);
+            StartCoroutine(recordZoomExplainShown());
+        }
+    }
+
+    /// <summary>
+    /// Recorded as shown once it has been on screen a frame: a mystery page closes all popups in
+    /// the frame it opens them.
+    /// </summary>
+    private IEnumerator recordZoomExplainShown()
+    {
+        yield return null;
+        if (getPopup(PopupType.ZoomExplain).gameObject.activeSelf)
+        {
+            PlayerPrefs.SetInt("zoomExplainShown", 1);
         }
     }
 
@@ -166,6 +180,11 @@ public class PopupManager : MonoBehaviour
         else
         {
             candidates = new PopupType[] { PopupType.ReviewPromo, PopupType.MoreAppsPromo };
+        }
+        // A promo never replaces an open popup, such as a failed save's notice.
+        if (PopupScreen.CurrentlyOpenPopup != PopupType.none)
+        {
+            return;
         }
 
         foreach (PopupType promo in candidates)

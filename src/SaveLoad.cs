@@ -205,6 +205,7 @@ public class SaveLoad : Singleton<SaveLoad>
 
         var name = string.Empty;
         var mandalaname = string.Empty;
+        var previousName = coloringPage.Name;
 
         if (coloringPage.CurrentType == ColoringPageTypes.Default)
         {
@@ -264,6 +265,7 @@ public class SaveLoad : Singleton<SaveLoad>
 		{
             Debug.Log("Cleanup");
 			cleanupFailedSave(name, mandalaname);
+            coloringPage.Name = previousName;
 
             PopupManager.instance.ShowNotification("Saving has failed. Is your storage full?");
             return;

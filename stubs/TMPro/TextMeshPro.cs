@@ -8,7 +8,6 @@ using UnityEngine.UI;
 
 namespace TMPro
 {
-    [Flags]
     public enum FontStyles { Normal = 0, Bold = 1, Italic = 2, Underline = 4, LowerCase = 8, UpperCase = 16, SmallCaps = 32, Strikethrough = 64 }
 
     public sealed class TMP_FontAsset : UnityEngine.Object

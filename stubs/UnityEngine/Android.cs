@@ -1,7 +1,7 @@
 // Stand-in for the Android device behind AndroidJavaClass and AndroidJavaObject: the current
 // activity, intents (actions, extras, type, package, chooser), Uri.parse, FileProvider.getUriForFile
 // (content:// URIs), java.io.File, the package manager (a launch intent only for installed
-// packages: the host's list) and runtime permissions (granted). startActivity prints the intent as
+// packages: the host's list) and runtime permissions (granted; from API 23 on, as Android's). startActivity prints the intent as
 // "intent: ..." and checks that a streamed file exists.
 using System;
 using System.Collections.Generic;
@@ -16,6 +16,7 @@ namespace UnityEngine
         public static readonly HashSet<string> InstalledPackages = new HashSet<string>();
         internal static readonly AndroidJavaObject activity = new AndroidJavaObject("android.app.Activity");
         internal static readonly Dictionary<string, string> contentFiles = new Dictionary<string, string>();
+        internal static int ApiLevel => int.Parse(SystemInfo.operatingSystem.Substring(SystemInfo.operatingSystem.IndexOf("API-") + 4));
     }
 
     public class AndroidJavaObject
@@ -44,7 +45,7 @@ namespace UnityEngine
                 case "android.content.Intent.setFlags": extras["flags"] = args[0]; return this;
                 case "android.content.Intent.putExtra": extras[(string)args[0]] = args[1]; return this;
                 case "android.app.Activity.getPackageManager": return new AndroidJavaObject("android.content.pm.PackageManager");
-                case "android.app.Activity.checkSelfPermission": return 0;
+                case "android.app.Activity.checkSelfPermission" when AndroidDevice.ApiLevel >= 23: return 0;
                 case "android.app.Activity.startActivity": StartActivity((AndroidJavaObject)args[0]); return null;
                 case "android.content.pm.PackageManager.getLaunchIntentForPackage":
                     if (!AndroidDevice.InstalledPackages.Contains((string)args[0])) return null;
