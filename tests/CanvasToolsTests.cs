@@ -49,7 +49,7 @@ public class CanvasToolsTests
     [Fact] public void LinesAndEraserWithUndo() => Fresh.Run(LinesBody);
     static void LinesBody()
     {
-        Game game = Open("Line");
+        Game game = Open("Line").AnalyticsReady();
         string drawn = Path.Combine(game.Data, "drawn.png"), undone = Path.Combine(game.Data, "undone.png");
         game.Do("press UI/CanvasGUI/Bottom/SelectBars/colorbar/Palette/2", "press UI/CanvasGUI/Bottom/Tools/Extend",
             "press UI/CanvasGUI/ExtendBarHolder/ExtendBar/Size25", "drag 150 800 550 800",
@@ -66,6 +66,7 @@ public class CanvasToolsTests
         Assert.Equal(new Color32(255, 255, 255, 255), Pixel(drawn, 250, 830));
 
         // The eraser's stroke was white and undo removed all of it.
+        Assert.Contains("analytics: Remove_Pencil Action=Eraser was chosen", game.Output);
         Assert.Equal(1, game.Host.Scene.Lines.childCount);
         Assert.Equal(new Color32(230, 26, 26, 255), Pixel(undone, 350, 800));
     }

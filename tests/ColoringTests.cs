@@ -147,7 +147,7 @@ public class ColoringTests
         Assert.True(Host.Find("UI/CanvasGUI/Bottom/Tools/Fill").GetComponent<Toggle>().isOn);
 
         // Chosen colours go when a page opens again; the zoom explanation does not come back.
-        game.Do("press Popups/ZoomExplain/OK", PickColor + 2, "press UI/CanvasGUI/FunctionBarColoringTools/Home", "frames 30",
+        game.Do("press Popups/ZoomExplain/OK", PickColor + 2, "press UI/CanvasGUI/FunctionBarColoringTools/Home", Game.AdClosed,
                 "press UI/IndexScreen/Pages", PressPage(Pages.Name), "frames 3");
         game.AssertNoException();
         Assert.Equal("canvas", WindowManager.instance.ActivePage);
@@ -168,7 +168,11 @@ public class ColoringTests
         Assert.Equal(DrawingModes.fill, DrawerMain.Instance.ActiveDrawingMode);
         Assert.True(DrawerMain.Instance.DrawingEnabled);
 
-        game.Do("press UI/CanvasGUI/FunctionBarColoringTools/Home", "frames 30", "press UI/IndexScreen/Blank", "frames 2");
+        // The mystery page closes the zoom explanation it opened: the next page shows it.
+        Assert.Equal(PopupType.none, PopupScreen.CurrentlyOpenPopup);
+        game.Do("press UI/CanvasGUI/FunctionBarColoringTools/Home", Game.AdClosed, "press UI/IndexScreen/Pages", PressPage(Pages.Name), "frames 3");
+        Assert.Equal(PopupType.ZoomExplain, PopupScreen.CurrentlyOpenPopup);
+        game.Do("press Popups/ZoomExplain/OK", "press UI/CanvasGUI/FunctionBarColoringTools/Home", Game.AdClosed, "press UI/IndexScreen/Blank", "frames 2");
         game.AssertNoException();
         Assert.Equal("canvas", WindowManager.instance.ActivePage);
         Assert.Equal(ColoringPageTypes.CleanClearPage, Coloring.Instance.CurrentType);

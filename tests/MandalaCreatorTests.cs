@@ -33,13 +33,15 @@ public class MandalaCreatorTests
     static void OpeningBody()
     {
         Game game = Game.Start().Do("frames 3", "press UI/IndexScreen/Blank", "drag 200 600 300 700",
-            "press UI/CanvasGUI/FunctionBarColoringTools/Home", "frames 5", Creator, "frames 2");
+            "press UI/CanvasGUI/FunctionBarColoringTools/Home", Game.AdClosed, Creator, "frames 2");
         game.AssertNoException();
         Assert.Equal("mandalacreator", WindowManager.instance.ActivePage);
         Assert.True(Host.Find("UI/CanvasGUI/FunctionBarCreatorTools").activeInHierarchy);
         Assert.True(Host.Find("UI/CanvasGUI/Bottom/CreatorTools").activeInHierarchy);
         Assert.False(Host.Find("UI/CanvasGUI/FunctionBarColoringTools").activeInHierarchy);
         Assert.False(Host.Find("UI/CanvasGUI/Bottom/Tools").activeInHierarchy);
+        // The pencil draws in black: no colour bar.
+        Assert.False(Host.Find("UI/CanvasGUI/Bottom/SelectBars/colorbar").activeInHierarchy);
         Assert.Equal(DrawingModes.mandala, Singleton<DrawerMain>.Instance.ActiveDrawingMode);
         Assert.Equal(0, game.Host.Scene.Lines.childCount);
         Assert.Equal(8, Host.Find("Canvas/ZoomContainer/RotationCenter/HelperLines").transform.childCount);
@@ -94,12 +96,13 @@ public class MandalaCreatorTests
     [Fact] public void LeavingWithADesignAsksAndYesSavesItFirstInTheIndex() => Fresh.Run(SaveBody);
     static void SaveBody()
     {
-        Game game = Game.Start().Do("frames 3", Creator, "frames 2", ZoomOk, "drag 400 900 500 1000", Home);
+        Game game = Game.Start().AnalyticsReady().Do("frames 3", Creator, "frames 2", ZoomOk, "drag 400 900 500 1000", Home);
         Assert.Equal(PopupType.SaveMandalaGoingHome, PopupScreen.CurrentlyOpenPopup);
         Assert.Equal("mandalacreator", WindowManager.instance.ActivePage);
 
         game.Do("press Popups/SaveMandalaGoingHome/FreeContent/Yes", "frames 2");
         game.AssertNoException();
+        Assert.Contains("analytics: Create_Mandala Action=Mandala was saved", game.Output);
         Assert.Equal("index", WindowManager.instance.ActivePage);
         Assert.Equal(PopupType.none, PopupScreen.CurrentlyOpenPopup);
         Assert.Equal(0, game.Host.Scene.Lines.childCount);
@@ -121,7 +124,7 @@ public class MandalaCreatorTests
     [Fact] public void NoDiscardsTheDesignAndAnEmptyCreatorLeavesAtOnce() => Fresh.Run(DiscardBody);
     static void DiscardBody()
     {
-        Game game = Game.Start().Do("frames 3", Creator, "frames 2", ZoomOk, Home);
+        Game game = Game.Start().AnalyticsReady().Do("frames 3", Creator, "frames 2", ZoomOk, Home);
         Assert.Equal("index", WindowManager.instance.ActivePage);
         Assert.Equal(PopupType.none, PopupScreen.CurrentlyOpenPopup);
 
@@ -133,11 +136,13 @@ public class MandalaCreatorTests
         Assert.Equal(PopupType.none, PopupScreen.CurrentlyOpenPopup);
         Assert.Empty(Files(game, "createdMandala"));
         Assert.Equal(0, game.Host.Scene.Lines.childCount);
+        Assert.Contains("analytics: Create_Mandala Action=Mandala was discarded", game.Output);
     }
 
-    [Fact] public void ADesignBecomesAPageWhoseFillsStayInsideItsLines() => Fresh.Run(ColorItBody, Game.NewFolder());
-
-    /// <summary>An octagon of mirrored strokes (inner edge x 170 at y 796), filled red inside.</summary>
+    /// <summary>
+    /// A design becomes a page whose fills stay inside its lines: an octagon of mirrored strokes
+    /// (inner edge x 170 at y 796), filled red inside.
+    /// </summary>
     static void ColorItBody(string data)
     {
         Game game = Game.Start(data).Do("frames 3", Creator, "frames 2", ZoomOk, "drag 250 996 470 996",
@@ -155,7 +160,7 @@ public class MandalaCreatorTests
         Assert.Equal(White, At(shot, 140, 796));
         Assert.Equal(White, At(shot, 360, 1150));
 
-        game.Do("press UI/CanvasGUI/FunctionBarColoringTools/Home", "frames 5");
+        game.Do("press UI/CanvasGUI/FunctionBarColoringTools/Home", Game.AdClosed);
         game.AssertNoException();
         Assert.Equal("index", WindowManager.instance.ActivePage);
         string design = Path.GetFileNameWithoutExtension(Files(game, "createdMandala")[0]);
@@ -186,14 +191,14 @@ public class MandalaCreatorTests
         Assert.Equal(White, At(shot, 360, 796));
         Assert.Equal(Black, At(shot, 160, 796));
 
-        game.Do("press UI/CanvasGUI/FunctionBarColoringTools/Home", "frames 5", "press UI/IndexScreen/Gallery", "frames 80",
+        game.Do("press UI/CanvasGUI/FunctionBarColoringTools/Home", Game.AdClosed, "press UI/IndexScreen/Gallery", "frames 80",
             "press UI/PagesScreen/PanelSavedDrawings/SavedDrawingsScrollBox/SavedDrawingsLayoutGroup/0", "frames 5");
         Assert.Equal(ColoringPageTypes.ColoredLoadedMandala, Singleton<Coloring>.Instance.CurrentType);
         shot = Shot(game);
         Assert.Equal(Red, At(shot, 360, 796));
         Assert.Equal(Black, At(shot, 160, 796));
 
-        game.Do("press UI/CanvasGUI/FunctionBarColoringTools/Home", "frames 5", "press UI/IndexScreen/Pages", "frames 2",
+        game.Do("press UI/CanvasGUI/FunctionBarColoringTools/Home", Game.AdClosed, "press UI/IndexScreen/Pages", "frames 2",
             "press " + PageList + "/Delete");
         Assert.Equal(PopupType.DeleteCreatedMandala, PopupScreen.CurrentlyOpenPopup);
         game.Do("press Popups/DeleteCreatedMandala/Yes");

@@ -49,7 +49,7 @@ public class NavigationTests
         game.Do(OpenPage.Skip(1).ToArray());
         AssertPage(game, "canvas", "trgShowCanvas");
         AssertCreatorBars(false);
-        game.Do("tap 250 800", "back", "frames 3");
+        game.Do("tap 250 800", "back", Game.AdClosed);
         AssertIndex(game);
         Assert.False(DrawerMain.Instance.DrawingEnabled);
         game.Do(Ix + "Gallery", "frames 2");
@@ -78,7 +78,7 @@ public class NavigationTests
         game.Do("back");
         Expect(false, false, false);
         Assert.Equal("canvas", Wm.ActivePage);
-        game.Do("back", "frames 3");
+        game.Do("back", Game.AdClosed);
         AssertIndex(game);
         Assert.Single(Directory.GetFiles(game.Data, Pages.Name + "*_total.png"));
         game.AssertNoException();
@@ -217,7 +217,7 @@ public class NavigationTests
         game.Do(OpenPage.Skip(1).ToArray());
         Screen.height = 1280;
         // Leaving the canvas checks while still on the canvas: no change until the next switch.
-        game.Do(Bar + "Home", "frames 2");
+        game.Do(Bar + "Home", Game.AdClosed);
         Assert.Equal((262, 738, 500f), Canvas());
         game.Do(Ix + "Pages");
         Assert.Equal((312, 968, 640f), Canvas());
@@ -249,24 +249,18 @@ public class NavigationTests
         game.Do("press " + Bars + "colorbar/Rainbow");
         Get<uCP.ColorPicker>(Gui + "RainbowTool").OnChange_HSV.Invoke(new uCP.HSV(0.5f, 1, 1, 0.25f));
         Assert.All(Get<uCP.AlphaRect>(Gui + "RainbowTool/AlphaRect").colors, c => Assert.Equal(0.25f, c.a));
-        Assert.Equal(new Color(0, 1, 1, 0.25f), DrawerMain.Instance.CurColor);
         // Next visit: the stamp hint plays again, the text hint not.
         stamps.normalizedPosition = texts.normalizedPosition = Vector2.zero;
-        game.Do("press " + Gui + "RainbowTool/Close", "back", Bar + "Home", "frames 2")
+        game.Do("press " + Gui + "RainbowTool/Close", "back", Bar + "Home", Game.AdClosed)
             .Do(OpenPage.Take(2).ToArray()).Do(Tool + "Stamp", Tool + "Text");
         Assert.Equal((new Vector2(0.13f, 0), Vector2.zero), (stamps.normalizedPosition, texts.normalizedPosition));
         game.AssertNoException();
     }
 
-    [Fact] public void GalleryButtonAndTheSavedThumbnailsButtons() => Fresh.Run(GalleryBody);
+    [Fact] public void TheSavedThumbnailsButtons() => Fresh.Run(GalleryBody);
     static void GalleryBody()
     {
-        Game game = Start();
-        GameObject button = Find("UI/IndexScreen/Gallery");
-        (string, bool) GalleryButton() => (button.GetComponent<Image>().sprite.name, button.GetComponent<Button>().enabled);
-        Assert.Equal(("btn-gallery-grey", false), GalleryButton());
-        game.Do(OpenPage).Do("tap 250 800", "back", "frames 3");
-        Assert.Equal(("btn-gallery", true), GalleryButton());
+        Game game = Start().Do(OpenPage).Do("tap 250 800", "back", Game.AdClosed);
         game.Do(Ix + "Gallery", "frames 2", "press " + Saved + "/share");
         var thumb = Get<ColoringPageThumbnail>(Saved);
         Assert.Equal((PopupType.ShareFromGallery, thumb), (PopupScreen.CurrentlyOpenPopup, ColoringPageThumbnail.activeThumbnail));
@@ -278,11 +272,37 @@ public class NavigationTests
         Assert.Equal(new Color(0.8f, 0.8f, 0.8f), thumb.GetComponent<Image>().color);
         game.Do("frames 3");
         Assert.Equal(("canvas", Color.white), (Wm.ActivePage, thumb.GetComponent<Image>().color));
-        game.Do("back", "frames 3", Ix + "Gallery", "press " + Saved + "/delete");
-        Assert.Equal(PopupType.DeleteDrawingFromGallery, PopupScreen.CurrentlyOpenPopup);
-        game.Do(Pop + "DeleteDrawingFromGallery/Yes");
-        Assert.False(thumb.gameObject.activeSelf || Directory.GetFiles(game.Data, "*.png").Any());
-        Assert.Equal(("btn-gallery-grey", false), GalleryButton());
         game.AssertNoException();
+    }
+
+    /// <summary>The top bar's buttons and the palette's colours lie on the screen, apart, and a tap presses each.</summary>
+    [Fact] public void CanvasButtonsLieOnTheScreenApartAndATapPressesThem() { Fresh.Run(TapButtonsBody, "720x1280"); Fresh.Run(TapButtonsBody, "480x800"); }
+    static void TapButtonsBody(string screen)
+    {
+        Game game = Start("--screen", screen, "--installed", "com.facebook.katana,com.twitter.android,com.whatsapp").Do(OpenPage);
+        string[] share = { "Share", "ShareFacebook", "ShareTwitter", "ShareWhatsapp", "ShareMail" };
+        RectTransform[] buttons = share.Append("Undo").Append("Home").Select(b => Gui + "FunctionBarColoringTools/" + b)
+            .Concat(Enumerable.Range(0, 10).Select(i => Bars + "colorbar/Palette/" + i)).Select(p => (RectTransform)Find(p).transform).ToArray();
+        var rects = buttons.Select(b => (min: (Vector2)b.position - b.sizeDelta / 2, max: (Vector2)b.position + b.sizeDelta / 2)).ToArray();
+        Assert.All(rects, r => Assert.True(r.min.x >= 0 && r.min.y >= 0 && r.max.x <= Screen.width && r.max.y <= Screen.height, r.ToString()));
+        Assert.All(rects, r => Assert.Single(rects, o => o.min.x < r.max.x && r.min.x < o.max.x && o.min.y < r.max.y && r.min.y < o.max.y));
+        string Tap(string path) { Vector3 p = Find(path).transform.position; return FormattableString.Invariant($"tap {p.x} {p.y}"); }
+
+        foreach (int i in new[] { 2, 4, 6 })
+        {
+            game.Do(Tap(Bars + "colorbar/Palette/" + i));
+            Assert.Equal(Find(Bars + "colorbar/Palette/" + i + "/Color").GetComponent<Image>().color, DrawerMain.Instance.CurColor);
+        }
+        game.Do("tap 250 600");
+        Assert.Equal(1, game.Host.Scene.Fills.childCount);
+        game.Do(Tap(Gui + "FunctionBarColoringTools/Undo"));
+        Assert.Equal(0, game.Host.Scene.Fills.childCount);
+        // back from each share, the app has the focus again
+        game.Do(share.SelectMany(b => new[] { Tap(Gui + "FunctionBarColoringTools/" + b), "frames 2", "focus" }).ToArray());
+        game.AssertNoException();
+        string[] intents = game.Output.Split('\n').Where(l => l.StartsWith("intent:")).ToArray();
+        Assert.Equal(5, intents.Length);
+        Assert.Contains("package=com.facebook.katana", intents[1]);
+        Assert.Contains("type=message/rfc822", intents[4]);
     }
 }

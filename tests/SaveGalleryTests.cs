@@ -5,11 +5,12 @@ using System.Linq;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Text.RegularExpressions;
 using System.Xml.Serialization;
+using TMPro;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
 
-/// <summary>Issue 5: saving on the way back and on pause, the gallery, reopening and deleting.</summary>
+/// <summary>Saving on the way back and on pause, the gallery, reopening and deleting.</summary>
 public class SaveGalleryTests
 {
     const string Page0 = "press UI/PagesScreen/ClearColoringPagesContainer/CleanColoringpagePanel/ClearColoringpageLayoutGroup/0";
@@ -27,10 +28,11 @@ public class SaveGalleryTests
         Palette + "2", "tap 250 800", Palette + "6", "tap 470 800",
     };
 
-    static string[] Text(string text, int x, int y) => new[]
-    {
-        "press UI/CanvasGUI/Bottom/Tools/Text", $"tap {x} {y}", "type " + text, "done", "frames 2", "tap 100 400", "frames 2",
-    };
+    /// <summary>A text made at (x, y), given the styles by the buttons of its toolset (item: its index among the stamps and texts).</summary>
+    static string[] Text(string text, int x, int y, int item = 0, params string[] styles) =>
+        new[] { "press UI/CanvasGUI/Bottom/Tools/Text", $"tap {x} {y}", "type " + text, "done", "frames 2" }
+        .Concat(styles.Select(b => "press Canvas/ZoomContainer/StampsAndTexts/" + item + "/Toolset/ButtonBar/Buttons/" + b))
+        .Concat(new[] { "tap 100 400", "frames 2" }).ToArray();
 
     static Color32 Pixel(string file, int x, int y, out Texture2D texture)
     {
@@ -44,13 +46,13 @@ public class SaveGalleryTests
 
     static GameObject GalleryButton => Host.Find("UI/IndexScreen/Gallery");
 
-    // ---- job 1: the back key saves the five files, the colour history, and ends on the index ----
+    // The back key saves the five files and the colour history, and ends on the index.
     [Fact] public void BackKeySavesDrawing() => Fresh.Run(BackKeySavesDrawingBody);
     static void BackKeySavesDrawingBody()
     {
         Game game = Game.Start(null, "--resources", Pages.WithLines()).Do(ColoredPage);
         Assert.False(GalleryButton.GetComponent<Button>().enabled);
-        game.Do("press UI/CanvasGUI/Bottom/Tools/Stamp", Stamp).Do(Text("Hello", 400, 1000)).Do("back", "frames 3");
+        game.Do("press UI/CanvasGUI/Bottom/Tools/Stamp", Stamp).Do(Text("Hello", 400, 1000)).Do("back", Game.AdClosed);
         game.AssertNoException();
 
         Coloring coloring = Singleton<Coloring>.Instance;
@@ -75,7 +77,7 @@ public class SaveGalleryTests
         Assert.Equal("0.1/0.4/0.9/1;0.9/0.1/0.1/1", PlayerPrefs.GetString("colorHistory_" + coloring.Name));
     }
 
-    // ---- job 2 and the names per page type: pause saves a blank page that is not clear under clear/ ----
+    // Pause saves a blank page that is not clear, under clear/.
     [Fact] public void PauseSavesCanvasThatIsNotClear() => Fresh.Run(PauseBody);
     static void PauseBody()
     {
@@ -93,7 +95,7 @@ public class SaveGalleryTests
         Assert.Equal("canvas", WindowManager.instance.ActivePage);
     }
 
-    // ---- the mystery page saves under mystery/; a second start lists it and keeps the gallery on ----
+    // The mystery page saves under mystery/; a second start lists it and keeps the gallery on.
     [Fact] public void MysteryPageSavesUnderMystery()
     {
         string data = Game.NewFolder();
@@ -103,7 +105,7 @@ public class SaveGalleryTests
 
     static void MysterySave(string data)
     {
-        Game game = Game.Start(data).Do("frames 3", "press UI/IndexScreen/Mystery", "frames 3", "tap 250 800", Home, "frames 3");
+        Game game = Game.Start(data).Do("frames 3", "press UI/IndexScreen/Mystery", "frames 3", "tap 250 800", Home, Game.AdClosed);
         game.AssertNoException();
         Assert.Matches("^mystery/[A-Za-z_-]+_\\d+_" + Time + "$", Singleton<Coloring>.Instance.Name);
         Assert.Equal(ColoringPageTypes.LoadedMysteryPage, Singleton<Coloring>.Instance.CurrentType);
@@ -123,7 +125,7 @@ public class SaveGalleryTests
         Assert.StartsWith("mystery/", Singleton<Coloring>.Instance.Name);
     }
 
-    // ---- jobs 3 and 4: the gallery of a second start, reopening in saved order, saving again ----
+    // The gallery of a second start, reopening in saved order, saving again.
     [Fact] public void GalleryListsAndReopens()
     {
         string data = Game.NewFolder(), resources = Pages.WithLines();
@@ -135,8 +137,8 @@ public class SaveGalleryTests
     {
         string[] f = folders.Split('|');
         Game game = Game.Start(f[0], "--resources", f[1]).Do(ColoredPage)
-            .Do(Text("One", 400, 1000)).Do("press UI/CanvasGUI/Bottom/Tools/Stamp", Stamp).Do(Text("Two", 300, 600))
-            .Do("back", "frames 3", "press UI/IndexScreen/Blank", "frames 2", "drag 200 600 500 900", Home, "frames 3");
+            .Do(Text("One", 400, 1000, 0, "Bold", "Italic")).Do("press UI/CanvasGUI/Bottom/Tools/Stamp", Stamp).Do(Text("Two", 300, 600, 2, "Italic", "Underline"))
+            .Do("back", Game.AdClosed, "press UI/IndexScreen/Blank", "frames 2", "drag 200 600 500 900", Home, "frames 3");
         game.AssertNoException();
         File.Delete(Path.Combine(f[0], Singleton<Coloring>.Instance.Name + "_share.png"));
     }
@@ -163,6 +165,8 @@ public class SaveGalleryTests
         Assert.Equal("One", objects.GetChild(0).GetComponent<TextObject>()?.Text);
         Assert.NotNull(objects.GetChild(1).GetComponent<StampObject>());
         Assert.Equal("Two", objects.GetChild(2).GetComponent<TextObject>()?.Text);
+        Assert.Equal(FontStyles.Bold | FontStyles.Italic, objects.GetChild(0).GetComponent<TextObject>().TextField.fontStyle);
+        Assert.Equal(FontStyles.Italic | FontStyles.Underline, objects.GetChild(2).GetComponent<TextObject>().TextField.fontStyle);
         Texture2D loaded = Host.Find("Canvas/ZoomContainer/LoadedDrawing").GetComponent<SpriteRenderer>().sprite.texture;
         Assert.True(Red(loaded.GetPixels32()[(800 - 312) * 720 + 250]));
         Assert.Equal(new Color(0.1f, 0.4f, 0.9f), Singleton<DrawerMain>.Instance.CurColor);
@@ -178,7 +182,7 @@ public class SaveGalleryTests
         Assert.StartsWith("1/0.9/0.1/1;", PlayerPrefs.GetString("colorHistory_" + name));
     }
 
-    // ---- job 4: stamps saved in the old binary form (NAME.csl) load ----
+    // Stamps saved in the old binary form (NAME.csl) load.
     [Fact] public void OldBinaryStampsLoad() => Fresh.Run(OldBinaryBody);
     static void OldBinaryBody()
     {
@@ -192,6 +196,8 @@ public class SaveGalleryTests
             new StampSaveObject { posX = 500, posY = 900, width = 120, height = 120, spriteName = "common_sheet_1" },
         };
         using (FileStream stream = File.Create(Path.Combine(data, name + ".csl"))) new BinaryFormatter().Serialize(stream, stamps);
+        // The app's scripts are compiled by Unity into Assembly-CSharp, whose name the file keeps.
+        Assert.Contains("Assembly-CSharp", File.ReadAllText(Path.Combine(data, name + ".csl")));
 
         Game game = Game.Start(data).Do("frames 2", "press UI/IndexScreen/Gallery", "frames 2", "press " + Gallery + "/0", "frames 4");
         game.AssertNoException();
@@ -201,12 +207,12 @@ public class SaveGalleryTests
         Assert.Equal((200f, 700f), (objects.GetChild(0).position.x, objects.GetChild(0).position.y));
     }
 
-    // ---- job 5: deleting from the gallery; the gallery button greys when no PNG is left ----
+    // Deleting from the gallery; the gallery button greys when no PNG is left.
     [Fact] public void DeleteFromGallery() => Fresh.Run(DeleteBody);
     static void DeleteBody()
     {
-        Game game = Game.Start().Do("frames 3", "press UI/IndexScreen/Blank", "frames 2", "drag 200 600 500 900", Home, "frames 3",
-            "press UI/IndexScreen/Mystery", "frames 3", "tap 250 800", Home, "frames 3", "press UI/IndexScreen/Gallery", "frames 2");
+        Game game = Game.Start().Do("frames 3", "press UI/IndexScreen/Blank", "frames 2", "drag 200 600 500 900", Home, Game.AdClosed,
+            "press UI/IndexScreen/Mystery", "frames 3", "tap 250 800", Home, Game.AdClosed, "press UI/IndexScreen/Gallery", "frames 2");
         Transform list = Host.Find(Gallery).transform;
         Assert.Equal(2, list.childCount);
         var names = Enumerable.Range(0, 2).Select(i => list.GetChild(i).GetComponent<ColoringPageThumbnail>().ColoringPageName).ToList();
@@ -228,23 +234,44 @@ public class SaveGalleryTests
         Assert.Equal("btn-gallery-grey", GalleryButton.GetComponent<Image>().sprite.name);
     }
 
-    // ---- job 6: a save that cannot be written is cleaned up and reported ----
-    [Fact] public void FailedSaveIsCleanedUp() => Fresh.Run(FailedSaveBody);
+    /// <summary>
+    /// Saves of the page in the next half minute fail: a folder stands where the share picture of
+    /// each timestamped name would go.
+    /// </summary>
+    static string[] BlockSaves(Game game) => Enumerable.Range(0, 30)
+        .Select(i => Path.Combine(game.Data, Pages.Name + DateTime.Now.AddSeconds(i).ToString("yy_MM_dd_HH_mm_ss") + "_share.png"))
+        .Select(d => Directory.CreateDirectory(d).FullName).ToArray();
+
+    // A save that cannot be written is cleaned up and reported; no promo replaces the notice, whose
+    // OK ends the way back; the page keeps its name, so the next save writes one set of files.
+    [Fact] public void FailedSaveIsCleanedUpAndTheNextSaveSucceeds() => Fresh.Run(FailedSaveBody);
     static void FailedSaveBody()
     {
-        Game game = Game.Start(null, "--resources", Pages.WithLines()).Do(ColoredPage).Do("back", "frames 3", "press UI/IndexScreen/Gallery", "frames 2");
-        string name = Path.Combine(game.Data, Singleton<Coloring>.Instance.Name);
-        File.Delete(name + "_share.png");
-        Directory.CreateDirectory(name + "_share.png");
-
-        game.Do("press " + Gallery + "/0", "frames 4", Palette + "4", "tap 250 800", "back", "frames 3");
+        string[] open = { "press UI/IndexScreen/Pages", Page0, "frames 3", "press Popups/ZoomExplain/OK" };
+        Game game = Game.Start(null, "--resources", Pages.WithLines()).Do("frames 3").Do(open).Do("back", Game.AdClosed).Do(open).Do("back", Game.AdClosed)
+            .Do(open).Do(Palette + "2", "tap 250 800");
+        string[] blocked = BlockSaves(game);
+        // the third way back, when a promo would show
+        game.Do("back", "frames 3");
         Assert.Equal(PopupType.Notification, PopupScreen.CurrentlyOpenPopup);
         Assert.Equal("Saving has failed. Is your storage full?", Host.Find("Popups/Notification/Message").GetComponent<Text>().text);
-        Assert.All(new[] { ".xml", "_text.xml", "_clean.png", "_total.png" }, f => Assert.False(File.Exists(name + f), f));
+        Assert.Empty(Directory.GetFiles(game.Data, Pages.Name + "*.*"));
         Assert.True(Singleton<DrawerMain>.Instance.BoolSaveNecessary);
+        Assert.Equal(Pages.Name, Singleton<Coloring>.Instance.Name);
 
         game.Do("press Popups/Notification/OK");
-        game.AssertNoException();
         Assert.Equal("index", WindowManager.instance.ActivePage);
+        Assert.Equal(PopupType.none, PopupScreen.CurrentlyOpenPopup);
+        foreach (string dir in blocked) Directory.Delete(dir);
+        game.Do("pause", "resume", "press UI/IndexScreen/Gallery", "frames 2");
+        string name = Singleton<Coloring>.Instance.Name;
+        Assert.Matches("^" + Pages.Name + Time + "$", name);
+        Assert.Equal(Files.Length, Directory.GetFiles(game.Data, Pages.Name + "*.*").Length);
+        Assert.All(Files, f => Assert.True(File.Exists(Path.Combine(game.Data, name + f)), f));
+
+        game.Do("press " + Gallery + "/0", "frames 4");
+        game.AssertNoException();
+        Assert.Equal((name, ColoringPageTypes.LoadedColoringPage), (Singleton<Coloring>.Instance.Name, Singleton<Coloring>.Instance.CurrentType));
+        Assert.Equal(96, game.Host.Scene.Page.sprite.texture.width);
     }
 }

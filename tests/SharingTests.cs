@@ -22,9 +22,14 @@ public class SharingTests
             "frames 5", "press Popups/ZoomExplain/OK", "tap 250 800", "frames 2");
 
     /// <summary>The drawing saved by going back to the index, shown in the gallery.</summary>
-    static Game Gallery(Game game) => game.Do("press " + Tools + "Home", "frames 20", "press UI/IndexScreen/Gallery", "frames 80");
+    static Game Gallery(Game game) => game.Do("press " + Tools + "Home", Game.AdClosed, "press UI/IndexScreen/Gallery", "frames 80");
 
     static string[] Intents(Game game) => game.Output.Split('\n').Where(l => l.StartsWith("intent:")).Select(l => l.TrimEnd('\r')).ToArray();
+
+    /// <summary>The intents of the shares, in order: the share picture as the n-th temp file (ext) through the file provider.</summary>
+    static string[] Shares(Game game, string ext, params string[] shares) => shares.Select((share, i) => "intent: " + share
+        + " stream=content://com.party.coloring.fileprovider/tempshare/my-artwork-" + (i + 1) + ext + " file="
+        + Path.Combine(game.Data, "tempshare", "my-artwork-" + (i + 1) + ext)).ToArray();
 
     static string SharePng(Game game) => Directory.GetFiles(game.Data, "*_share.png").Single();
 
@@ -78,16 +83,12 @@ public class SharingTests
             .Do("press " + Tools + "Share", "press " + Tools + "ShareFacebook", "press " + Tools + "ShareTwitter",
                 "press " + Tools + "ShareWhatsapp", "press " + Tools + "ShareMail");
         game.AssertNoException();
-        string Content(int n) => " stream=content://com.party.coloring.fileprovider/tempshare/my-artwork-" + n + ".jpg file="
-            + Path.Combine(game.Data, "tempshare", "my-artwork-" + n + ".jpg");
-        Assert.Equal(new[]
-        {
-            "intent: chooser \"Share\" action=android.intent.action.SEND type=image/jpeg text=\"" + Message + "\"" + Content(1),
-            "intent: action=android.intent.action.SEND type=image/jpeg package=" + Facebook + " text=\"" + Url + "\"" + Content(2),
-            "intent: action=android.intent.action.SEND type=image/jpeg package=" + Twitter + " text=\"" + Message + "\"" + Content(3),
-            "intent: action=android.intent.action.SEND type=image/jpeg package=" + Whatsapp + " text=\"" + Message + "\"" + Content(4),
-            "intent: chooser \"Share\" action=android.intent.action.SEND type=message/rfc822 text=\"" + Message + "\"" + Content(5),
-        }, Intents(game));
+        Assert.Equal(Shares(game, ".jpg",
+            "chooser \"Share\" action=android.intent.action.SEND type=image/jpeg text=\"" + Message + "\"",
+            "action=android.intent.action.SEND type=image/jpeg package=" + Facebook + " text=\"" + Url + "\"",
+            "action=android.intent.action.SEND type=image/jpeg package=" + Twitter + " text=\"" + Message + "\"",
+            "action=android.intent.action.SEND type=image/jpeg package=" + Whatsapp + " text=\"" + Message + "\"",
+            "chooser \"Share\" action=android.intent.action.SEND type=message/rfc822 text=\"" + Message + "\""), Intents(game));
         // Only the last temp file is left; it is the canvas (left half filled, right half white)
         // from x 14 and y 312 of the screen.
         string jpeg = Assert.Single(Directory.GetFiles(Path.Combine(game.Data, "tempshare")));
@@ -105,14 +106,10 @@ public class SharingTests
         Game game = Gallery(Canvas(Pages.WithLines(), "--installed", Whatsapp)).Do("press " + Thumb + "share", "press " + SharePopup + "All",
             "press " + SharePopup + "Whatsapp", "press " + SharePopup + "Mail");
         game.AssertNoException();
-        string Content(int n) => " stream=content://com.party.coloring.fileprovider/tempshare/my-artwork-" + n + ".png file="
-            + Path.Combine(game.Data, "tempshare", "my-artwork-" + n + ".png");
-        Assert.Equal(new[]
-        {
-            "intent: chooser \"Share\" action=android.intent.action.SEND type=image/jpeg text=\"" + Message + "\"" + Content(1),
-            "intent: action=android.intent.action.SEND type=image/jpeg package=" + Whatsapp + " text=\"" + Message + "\"" + Content(2),
-            "intent: chooser \"Share\" action=android.intent.action.SEND type=message/rfc822 text=\"" + Message + "\"" + Content(3),
-        }, Intents(game));
+        Assert.Equal(Shares(game, ".png",
+            "chooser \"Share\" action=android.intent.action.SEND type=image/jpeg text=\"" + Message + "\"",
+            "action=android.intent.action.SEND type=image/jpeg package=" + Whatsapp + " text=\"" + Message + "\"",
+            "chooser \"Share\" action=android.intent.action.SEND type=message/rfc822 text=\"" + Message + "\""), Intents(game));
         string copy = Assert.Single(Directory.GetFiles(Path.Combine(game.Data, "tempshare")));
         Assert.Equal(File.ReadAllBytes(SharePng(game)), File.ReadAllBytes(copy));
     }
@@ -174,8 +171,7 @@ public class SharingTests
         // With OK the saved picture is sent on focus, once.
         AndroidDevice.InstalledPackages.Remove("com.party.puzzle");
         game.Do("press " + Thumb + "puzzle", "press Popups/PuzzleAskDownload/OK", "install com.party.puzzle", "focus", "focus", "frames 2");
-        string content = " stream=content://com.party.coloring.fileprovider/tempshare/my-artwork-1.png file=" + Path.Combine(game.Data, "tempshare", "my-artwork-1.png");
-        Assert.Equal(new[] { "intent: action=android.intent.action.SEND type=image/jpeg package=com.party.puzzle text=\"Puzzle\"" + content }, Intents(game));
+        Assert.Equal(Shares(game, ".png", "action=android.intent.action.SEND type=image/jpeg package=com.party.puzzle text=\"Puzzle\""), Intents(game));
         // Installed: the thumbnail's button sends at once.
         game.Do("press " + Thumb + "puzzle");
         game.AssertNoException();

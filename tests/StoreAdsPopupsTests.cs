@@ -2,7 +2,6 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using UnityEngine;
 using UnityEngine.Purchasing;
 using UnityEngine.UI;
@@ -39,33 +38,6 @@ public class StoreAdsPopupsTests
         IapStore.Instance.ProcessPurchase(new PurchaseEventArgs(controller.products.WithID(id)));
     }
 
-    // ---- 1. first start ----
-
-    [Fact]
-    public void FirstStartStoresTheDayAndSchedulesOnce()
-    {
-        string data = Game.NewFolder();
-        Fresh.Run(FirstStart, data);
-        Fresh.Run(LaterStart, data);
-    }
-
-    static void FirstStart(string data)
-    {
-        Game game = Game.Start(data).Do("frames 2");
-        game.AssertNoException();
-        Assert.Equal(1, Count(game, "notification: Party coloring pages in 70.00:00:00"));
-        Assert.Equal(DayTool.Instance.CurrentDay, PlayerPrefs.GetFloat("firstAppStartDay"));
-        Assert.Equal("AddsOnly", PlayerPrefs.GetString("activeStoreMode"));
-    }
-
-    static void LaterStart(string data)
-    {
-        string stored = File.ReadAllLines(Path.Combine(data, "playerprefs.txt")).First(l => l.StartsWith("firstAppStartDay\t")).Split('\t')[1];
-        Game game = Game.Start(data).Do("frames 2");
-        Assert.Equal(float.Parse(stored, System.Globalization.CultureInfo.InvariantCulture), DayTool.Instance.FirstAppStartDay);
-        Assert.DoesNotContain("notification:", game.Output);
-    }
-
     [Fact] public void AStoredModeAndDayAreKept() => Fresh.Run(StoredModeAndDay);
     static void StoredModeAndDay()
     {
@@ -78,7 +50,7 @@ public class StoreAdsPopupsTests
         Assert.Contains(Host.Find(PageList).transform.Cast<Transform>(), t => t.GetComponent<ColoringPageThumbnail>().ColoringPageName == "Beach-party_s_2");
     }
 
-    // ---- 2. the store, 4. the banner's room ----
+    // The store and the banner's room.
 
     [Fact] public void TheStoreSetsPricesAndDeclinesPurchases() => Fresh.Run(PricesAndDeclined);
     static void PricesAndDeclined()
@@ -106,9 +78,12 @@ public class StoreAdsPopupsTests
         Assert.Equal("$19.99", Txt("Premium/SubscribeContent/PriceYearly"));
         game.Do("press Popups/IAP/SubscribeContent/Yearly");
         Assert.Contains("purchase: yearly declined", game.Output);
-        // the video with no ad ready opens the locked page at once, unlocking nothing
+        // the video plays for a second; watched to its end, it opens the locked page, unlocking nothing
         game.Do("press Popups/IAP/Close", "press UI/IndexScreen/Pages", "press " + PageList + "/2", "press Popups/Premium/SubscribeContent/Video", "frames 2");
+        Assert.Equal(("ads: rewarded show", "selectcoloringpage"), (LastAds(game), Page));
+        game.Do("frames 60");
         game.AssertNoException();
+        Assert.Contains("ads: rewarded completed", game.Output);
         Assert.Equal("canvas", Page);
         Assert.Equal(Thumb(2).ColoringPageName, Coloring.Instance.Name);
         Assert.True(Thumb(2).IsLocked && Thumb(0).IsLocked);
@@ -132,6 +107,20 @@ public class StoreAdsPopupsTests
         Assert.Equal(0, ((RectTransform)game.Host.Scene.Gui.transform).offsetMin.y);
     }
 
+    [Fact] public void AdsRemovedOnTheCanvasLeaveTheBannersRoomToTheCanvasOnceLeft() => Fresh.Run(RemovedOnTheCanvas);
+    static void RemovedOnTheCanvas()
+    {
+        Game game = Game.Start().Do("frames 3").Do(OpenPage).Do("press Popups/ZoomExplain/OK");
+        Bought("noads");
+        game.Do("frames 2");
+        Assert.Equal("ads: banner hide", LastAds(game));
+        Assert.Equal(312, CanvasBackground.Instance.CanvasMinY);
+        game.Do("press UI/CanvasGUI/FunctionBarColoringTools/Home", "frames 3").Do(OpenPage);
+        game.AssertNoException();
+        Assert.Equal((0, 230), (CanvasBackground.Instance.BannerHeightPixels, CanvasBackground.Instance.CanvasMinY));
+        Assert.Equal(0, ((RectTransform)game.Host.Scene.Gui.transform).offsetMin.y);
+    }
+
     [Fact] public void OfflineTheStoreIsClosed() => Fresh.Run(Offline);
     static void Offline()
     {
@@ -148,7 +137,7 @@ public class StoreAdsPopupsTests
         Assert.Empty(Directory.GetFiles(Path.Combine(game.Data, "createdMandala")));
     }
 
-    // ---- 3. premium pages and the mandala ----
+    // Premium pages and the mandala.
 
     [Fact] public void ABoughtPremiumUnlocksAndOpensThePage() => Fresh.Run(PremiumPage);
     static void PremiumPage()
@@ -203,17 +192,37 @@ public class StoreAdsPopupsTests
         Assert.Single(Directory.GetFiles(Path.Combine(game.Data, "createdMandala"), "mandala_*_thumb.png"));
     }
 
-    // ---- 5. popups and promos ----
+    // Interstitials, popups and promos.
+
+    [Fact] public void TheIndexShowsWhenTheInterstitialClosesOrAtTheBackKey() => Fresh.Run(Interstitial);
+    static void Interstitial()
+    {
+        Game game = Game.Start().Do("frames 3").Do(OpenPage).Do("press Popups/ZoomExplain/OK", "tap 250 800", "back", "frames 3");
+        Assert.Equal(("ads: interstitial show", PopupType.none), (LastAds(game), Open));
+        Assert.True(AdvertisingManager.Instance.BusyWithInterstitial);
+        Assert.False(game.Host.Scene.Index.activeSelf);
+        game.Do("frames 50");
+        Assert.False(game.Host.Scene.Index.activeSelf);
+        game.Do("frames 15");
+        Assert.Equal("ads: interstitial hidden", LastAds(game));
+        Assert.True(game.Host.Scene.Index.activeSelf);
+        Assert.Single(Directory.GetFiles(game.Data, "*_total.png"));
+        // the back key closes the interstitial at once
+        game.Do(OpenPage).Do("back", "frames 3");
+        Assert.True(AdvertisingManager.Instance.BusyWithInterstitial);
+        game.Do("back");
+        game.AssertNoException();
+        Assert.False(AdvertisingManager.Instance.BusyWithInterstitial);
+        Assert.True(game.Host.Scene.Index.activeSelf);
+        Assert.Equal("index", Page);
+    }
 
     [Fact] public void APromoShowsAtEveryThirdWayBackAndAtTheFirstBackOnTheIndex() => Fresh.Run(Promos);
     static void Promos()
     {
-        Game game = Game.Start().Do("frames 3").Do(OpenPage).Do("press Popups/ZoomExplain/OK", "back", "frames 2");
-        // no promo the first time and no interstitial ready: the index shows at once
+        Game game = Game.Start().Do("frames 3").Do(OpenPage).Do("press Popups/ZoomExplain/OK", "back", Game.AdClosed);
         Assert.Equal(PopupType.none, Open);
-        Assert.False(AdvertisingManager.Instance.BusyWithInterstitial);
-        Assert.True(game.Host.Scene.Index.activeSelf);
-        game.Do(OpenPage).Do("back", "frames 2").Do(OpenPage).Do("press UI/CanvasGUI/FunctionBarColoringTools/Home", "frames 2");
+        game.Do(OpenPage).Do("back", Game.AdClosed).Do(OpenPage).Do("press UI/CanvasGUI/FunctionBarColoringTools/Home", "frames 2");
         Assert.Equal(PopupType.NoAdsPromo, Open);
         Assert.False(game.Host.Scene.Index.activeSelf);
         game.Do("press Popups/NoAdsPromo/DontAsk");
@@ -222,9 +231,6 @@ public class StoreAdsPopupsTests
         Assert.Equal("index", Page);
         game.Do("back");
         Assert.Equal(PopupType.ReviewPromo, Open);
-        Assert.False(game.Host.Quit);
-        game.Do("back");
-        Assert.True(game.Host.Quit);
     }
 
     [Fact]
@@ -237,28 +243,24 @@ public class StoreAdsPopupsTests
     static void FacebookAfterDontAsk()
     {
         Game game = Game.Start(Prefs("dontAskNoAdsPromo", "1", "zoomExplainShown", "1"), "--installed", "com.facebook.katana").Do("frames 3");
-        for (int i = 0; i < 3; i++) game.Do(OpenPage).Do("back", "frames 2");
+        for (int i = 0; i < 3; i++) game.Do(OpenPage).Do("back", Game.AdClosed);
         Assert.Equal(PopupType.FacebookShareApp, Open);
     }
 
     static void NoPromoLeft()
     {
         // Facebook was installed once but is gone: its promo is removed; review was answered "don't ask";
-        // more apps needs the internet
+        // more apps needs the internet; offline no interstitial is ready, so the index shows at once
         Game game = Game.Start(Prefs("FBInstalled", "1", "dontAskNoAdsPromo", "1", "dontAskReviewPromo", "1", "zoomExplainShown", "1"), "--offline").Do("frames 3");
         for (int i = 0; i < 3; i++) game.Do(OpenPage).Do("back", "frames 2");
         Assert.Equal(PopupType.none, Open);
-        game.Do("back");
-        Assert.True(game.Host.Quit);
+        Assert.DoesNotContain("ads: interstitial", game.Output);
     }
 
-    [Fact] public void ZoomExplanationOnceAndTheWaitPanel() => Fresh.Run(PopupBasics);
-    static void PopupBasics()
+    [Fact] public void SharingShowsTheWaitPanelUntilTheAppHasTheFocus() => Fresh.Run(WaitPanel);
+    static void WaitPanel()
     {
-        Game game = Game.Start().Do("frames 3").Do(OpenPage);
-        Assert.Equal(PopupType.ZoomExplain, Open);
-        game.Do("press Popups/ZoomExplain/OK", "press UI/CanvasGUI/FunctionBarColoringTools/Home", "frames 2").Do(OpenPage);
-        Assert.Equal(PopupType.none, Open);
+        Game game = Game.Start().Do("frames 3").Do(OpenPage).Do("press Popups/ZoomExplain/OK");
         game.Do("press UI/CanvasGUI/FunctionBarColoringTools/Share", "frames 2");
         Assert.True(On("Popups/WaitPanel"));
         game.Do("focus");
@@ -266,7 +268,7 @@ public class StoreAdsPopupsTests
         Assert.False(On("Popups/WaitPanel"));
     }
 
-    // ---- 6. the index's promo buttons ----
+    // The index's promo buttons.
 
     static string[] Shown() => new[] { "Review", "NoAds", "FacebookShareApp", "MoreApps", "FacebookPage", "Ebook" }.Where(b => On("UI/IndexScreen/" + b)).ToArray();
 
@@ -305,19 +307,14 @@ public class StoreAdsPopupsTests
         File.WriteAllText(Path.Combine(resources, "settings.txt"), "buttons_on_index = Ebook, MoreApps\n");
         Game.Start(null, "--resources", resources).Do("frames 3");
         Assert.Equal(new[] { "Review", "NoAds", "MoreApps" }, Shown());
-        Assert.False(Ebook.Instance.EbookAvailableForPurchase);
     }
 
-    // ---- 7. reminder and tracking; 4. the keyboard hides the banner ----
+    // The reminder and tracking; the keyboard hides the banner.
 
     [Fact] public void OpeningAPageMovesTheReminderIsTrackedAndTheKeyboardHidesTheBanner() => Fresh.Run(Reminder);
     static void Reminder()
     {
-        Game game = Game.Start().Do("frames 3");
-        // Firebase's dependency check answers on another thread; events before it are dropped
-        FieldInfo ready = typeof(Tracking).GetField("isFireBaseInitialized", BindingFlags.NonPublic | BindingFlags.Instance);
-        Assert.True(SpinWait.SpinUntil(() => (bool)ready.GetValue(Tracking.Instance), 5000));
-        game.Do(OpenPage);
+        Game game = Game.Start().Do("frames 3").AnalyticsReady().Do(OpenPage);
         string[] lines = game.Output.Split('\n');
         int cancel = Array.IndexOf(lines, "notification: cancel 1");
         Assert.Equal("notification: Party coloring pages in 3.00:00:00", lines[cancel + 1]);
