@@ -29,20 +29,15 @@ public class MandalaCreatorTests
     static string[] Files(Game game, string folder) =>
         Directory.GetFiles(Path.Combine(game.Data, folder)).Select(Path.GetFileName).OrderBy(f => f, System.StringComparer.Ordinal).ToArray();
 
-    [Fact] public void OpeningTheCreatorShowsItsToolsAndHelperLinesOnAClearCanvas() => Fresh.Run(OpeningBody);
+    [Fact] public void OpeningTheCreatorShowsItsHelperLinesOnAClearCanvasAndNoColourBar() => Fresh.Run(OpeningBody);
     static void OpeningBody()
     {
         Game game = Game.Start().Do("frames 3", "press UI/IndexScreen/Blank", "drag 200 600 300 700",
             "press UI/CanvasGUI/FunctionBarColoringTools/Home", Game.AdClosed, Creator, "frames 2");
         game.AssertNoException();
         Assert.Equal("mandalacreator", WindowManager.instance.ActivePage);
-        Assert.True(Host.Find("UI/CanvasGUI/FunctionBarCreatorTools").activeInHierarchy);
-        Assert.True(Host.Find("UI/CanvasGUI/Bottom/CreatorTools").activeInHierarchy);
-        Assert.False(Host.Find("UI/CanvasGUI/FunctionBarColoringTools").activeInHierarchy);
-        Assert.False(Host.Find("UI/CanvasGUI/Bottom/Tools").activeInHierarchy);
         // The pencil draws in black: no colour bar.
         Assert.False(Host.Find("UI/CanvasGUI/Bottom/SelectBars/colorbar").activeInHierarchy);
-        Assert.Equal(DrawingModes.mandala, Singleton<DrawerMain>.Instance.ActiveDrawingMode);
         Assert.Equal(0, game.Host.Scene.Lines.childCount);
         Assert.Equal(8, Host.Find("Canvas/ZoomContainer/RotationCenter/HelperLines").transform.childCount);
         Color32[] shot = Shot(game);

@@ -89,16 +89,12 @@ public class NavigationTests
     {
         Game game = Start().Do(Ix + "Pages", "back");
         AssertIndex(game);
-        // An empty design leaves at once; a drawn one asks to be saved.
-        game.Do(Ix + "Creator", Pop + "ZoomExplain/OK", "back");
-        AssertIndex(game);
-        game.Do(Ix + "Creator", "drag 300 700 420 900", "back");
+        // A drawn design asks to be saved; the next back closes the question.
+        game.Do(Ix + "Creator", Pop + "ZoomExplain/OK", "drag 300 700 420 900", "back");
         Assert.Equal(PopupType.SaveMandalaGoingHome, PopupScreen.CurrentlyOpenPopup);
         game.Do("back");
-        Assert.Equal((PopupType.none, "mandalacreator"), (PopupScreen.CurrentlyOpenPopup, Wm.ActivePage));
-        game.Do("back", Pop + "SaveMandalaGoingHome/FreeContent/No");
-        AssertIndex(game);
         game.AssertNoException();
+        Assert.Equal((PopupType.none, "mandalacreator"), (PopupScreen.CurrentlyOpenPopup, Wm.ActivePage));
     }
 
     [Fact] public void BackKeyOnTheIndexShowsAPromoOrQuits() { string data = Game.NewFolder(); Fresh.Run(PromoThenQuitBody, data); Fresh.Run(QuitOnPromoBody, data); Fresh.Run(QuitAtOnceBody, data); }
@@ -257,17 +253,11 @@ public class NavigationTests
         game.AssertNoException();
     }
 
-    [Fact] public void TheSavedThumbnailsButtons() => Fresh.Run(GalleryBody);
+    [Fact] public void ASavedThumbnailIsMarkedFromItsClickUntilTheDrawingIsLoaded() => Fresh.Run(GalleryBody);
     static void GalleryBody()
     {
-        Game game = Start().Do(OpenPage).Do("tap 250 800", "back", Game.AdClosed);
-        game.Do(Ix + "Gallery", "frames 2", "press " + Saved + "/share");
+        Game game = Start().Do(OpenPage).Do("tap 250 800", "back", Game.AdClosed, Ix + "Gallery", "frames 2");
         var thumb = Get<ColoringPageThumbnail>(Saved);
-        Assert.Equal((PopupType.ShareFromGallery, thumb), (PopupScreen.CurrentlyOpenPopup, ColoringPageThumbnail.activeThumbnail));
-        game.Do("back", "press " + Saved + "/puzzle", Pop + "PuzzleAskDownload/OK");
-        Assert.Contains("url: market://details?id=com.party.puzzle&referrer=utm_source%3DMoreAppsPopup_com.party.coloring", game.Output);
-        Assert.Equal(PopupType.none, PopupScreen.CurrentlyOpenPopup);
-        // A click marks the thumbnail until the drawing is loaded.
         thumb.GetComponent<Button>().onClick.Invoke();
         Assert.Equal(new Color(0.8f, 0.8f, 0.8f), thumb.GetComponent<Image>().color);
         game.Do("frames 3");

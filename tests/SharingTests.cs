@@ -35,22 +35,9 @@ public class SharingTests
 
     static bool Active(string path) => Host.Find(path).activeSelf;
 
-    [Fact] public void StartShowsShareButtonsOfInstalledApps() => Fresh.Run(StartShowsShareButtonsOfInstalledAppsBody);
-    static void StartShowsShareButtonsOfInstalledAppsBody()
-    {
-        Game game = Game.Start(null, "--installed", Twitter + "," + Whatsapp).Do("frames 2");
-        game.AssertNoException();
-        Assert.False(Active(Tools + "ShareFacebook"));
-        Assert.True(Active(Tools + "ShareTwitter") && Active(Tools + "ShareWhatsapp"));
-        Assert.False(Active(SharePopup + "Facebook"));
-        Assert.True(Active(SharePopup + "Twitter") && Active(SharePopup + "Whatsapp"));
-        Assert.False(SocialManager.instance.FacebookInstalled);
-        Assert.False(PopupManager.instance.IsPromoAvailable(PopupType.FacebookShareApp));
-        Assert.False(Active("UI/IndexScreen/FacebookShareApp"));
-    }
-
+    /// <summary>The share buttons show for the installed apps; that Facebook was installed is remembered.</summary>
     [Fact]
-    public void FacebookInstalledIsRemembered()
+    public void ShareButtonsOfInstalledAppsAndFacebookIsRemembered()
     {
         string data = Game.NewFolder();
         Fresh.Run(WithFacebook, data);
@@ -69,11 +56,14 @@ public class SharingTests
 
     static void WithoutFacebook(string data)
     {
-        Game game = Game.Start(data).Do("frames 2");
+        Game game = Game.Start(data, "--installed", Twitter + "," + Whatsapp).Do("frames 2");
         game.AssertNoException();
         Assert.True(SocialManager.instance.FacebookInstalled);
         Assert.False(Active(Tools + "ShareFacebook") || Active(SharePopup + "Facebook"));
+        Assert.True(Active(Tools + "ShareTwitter") && Active(Tools + "ShareWhatsapp"));
+        Assert.True(Active(SharePopup + "Twitter") && Active(SharePopup + "Whatsapp"));
         Assert.False(PopupManager.instance.IsPromoAvailable(PopupType.FacebookShareApp));
+        Assert.False(Active("UI/IndexScreen/FacebookShareApp"));
     }
 
     [Fact] public void CanvasShareChooserOrPackagePerMethod() => Fresh.Run(CanvasShareBody);

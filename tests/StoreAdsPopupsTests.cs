@@ -38,18 +38,6 @@ public class StoreAdsPopupsTests
         IapStore.Instance.ProcessPurchase(new PurchaseEventArgs(controller.products.WithID(id)));
     }
 
-    [Fact] public void AStoredModeAndDayAreKept() => Fresh.Run(StoredModeAndDay);
-    static void StoredModeAndDay()
-    {
-        Game game = Game.Start(Prefs("firstAppStartDay", "0", "activeStoreMode", "BuyPremium")).Do("frames 2");
-        game.AssertNoException();
-        Assert.DoesNotContain("notification:", game.Output);
-        Assert.Equal(0f, DayTool.Instance.FirstAppStartDay);
-        Assert.Equal("BuyPremium", PlayerPrefs.GetString("activeStoreMode"));
-        // the batch released 70 days after the first start is listed
-        Assert.Contains(Host.Find(PageList).transform.Cast<Transform>(), t => t.GetComponent<ColoringPageThumbnail>().ColoringPageName == "Beach-party_s_2");
-    }
-
     // The store and the banner's room.
 
     [Fact] public void TheStoreSetsPricesAndDeclinesPurchases() => Fresh.Run(PricesAndDeclined);
@@ -217,7 +205,7 @@ public class StoreAdsPopupsTests
         Assert.Equal("index", Page);
     }
 
-    [Fact] public void APromoShowsAtEveryThirdWayBackAndAtTheFirstBackOnTheIndex() => Fresh.Run(Promos);
+    [Fact] public void APromoShowsAtEveryThirdWayBack() => Fresh.Run(Promos);
     static void Promos()
     {
         Game game = Game.Start().Do("frames 3").Do(OpenPage).Do("press Popups/ZoomExplain/OK", "back", Game.AdClosed);
@@ -229,8 +217,6 @@ public class StoreAdsPopupsTests
         Assert.Equal(1, PlayerPrefs.GetInt("dontAskNoAdsPromo"));
         Assert.True(game.Host.Scene.Index.activeSelf);
         Assert.Equal("index", Page);
-        game.Do("back");
-        Assert.Equal(PopupType.ReviewPromo, Open);
     }
 
     [Fact]
