@@ -47,7 +47,7 @@ public class CanvasBackground : Singleton<CanvasBackground>
 
         whiteBackground.transform.localScale = new Vector3(100000, 100000, 0.1f);
 
-        bannerHeightPixels = Mathf.RoundToInt ((Screen.height / 1000f) * AdvertisingManager.Instance.GetBannerHeight());
+        bannerHeightPixels = currentBannerHeightPixels();
         canvasMinY = bannerHeightPixels + Mathf.RoundToInt((Screen.height - bannerHeightPixels) * (bottomPercentageFree / 100f));
         canvasHeight = Screen.height - canvasMinY;
         
@@ -70,10 +70,15 @@ public class CanvasBackground : Singleton<CanvasBackground>
         WindowManager.instance.ShowColoringCanvasBackground(false);
     }
 
+    int currentBannerHeightPixels()
+    {
+        return Mathf.RoundToInt ((Screen.height / 1000f) * AdvertisingManager.Instance.GetBannerHeight());
+    }
+
     public void checkChangedScreenHieght()
     {
         // Removing the ads on the canvas leaves the banner's room until the next page switch.
-        if (Screen.height != lastScreenHieghtUsed || bannerHeightPixels != Mathf.RoundToInt((Screen.height / 1000f) * AdvertisingManager.Instance.GetBannerHeight()))
+        if (Screen.height != lastScreenHieghtUsed || bannerHeightPixels != currentBannerHeightPixels())
         {
             if (WindowManager.instance.ActivePage != "canvas")
             {
