@@ -225,6 +225,8 @@ public class Coloring : Singleton<Coloring> {
 		int offsetLeft = Mathf.RoundToInt((Screen.width - kleurplaatTexture.width * scaleFactor) / 2);
 		int offsetBottom = Mathf.RoundToInt ((CanvasBackground.Instance.CanvasHeight - kleurplaatTexture.height * scaleFactor) / 2);
 
+		if (kleurplaatRenderer.sprite != null)
+			Destroy(kleurplaatRenderer.sprite.texture);
 		Destroy(kleurplaatRenderer.sprite);
 		Sprite tempSprite = Sprite.Create (kleurplaatTexture, new Rect (0, 0, kleurplaatTexture.width, kleurplaatTexture.height), new Vector2 (0, 0), 1f / scaleFactor);
 		kleurplaatRenderer.sprite = tempSprite;

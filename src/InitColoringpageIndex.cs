@@ -61,6 +61,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
 	private string name, filename;
     private string activeCategory;
 	private bool savedDrawingsLoaded;
+	private Coroutine savedThumbsLoading;
     private bool isCategoryOpen;
     private Vector2 categoryPanelVisibleAnchorPositionMax;
     private Vector2 categoryPanelVisibleAnchorPositionMin;
@@ -180,7 +181,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
             {
                 foreach (UnityEngine.Object o in coloringPageResources)
                 {
-                    if (o.name == kvp.Key && IsColoringPageSuitableForDevice(o.name))
+                    if (o is Sprite && o.name == kvp.Key && IsColoringPageSuitableForDevice(o.name))
                     {
                         // A new page goes only into the "New" category, not its own, until its new
                         // period ends.
@@ -368,7 +369,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
         {
             foreach (UnityEngine.Object o in coloringPageResources)
             {
-                if (o.name == SettingsTheme.sortedColoringPages[i] && IsColoringPageSuitableForDevice(o.name))
+                if (o is Sprite && o.name == SettingsTheme.sortedColoringPages[i] && IsColoringPageSuitableForDevice(o.name))
                 {
                     listColoringPageResources.Add(o as Sprite);
                     break;
@@ -378,9 +379,9 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
 
         foreach (UnityEngine.Object ColoringTexture in coloringPageResources)
         {
-            // On screens shorter than smallScreenHeight, appending stops at the page cap; the
-            // check needs exact equality, so a count already past the cap is not stopped here.
-            if (listColoringPageResources.Count == SettingsTheme.maxColoringPagesOnSmallScreenHeight && SettingsTheme.smallScreenHeight > Screen.height)
+            // On screens shorter than smallScreenHeight, appending stops at the page cap, also
+            // when the designs and sorted pages already reach past it.
+            if (listColoringPageResources.Count >= SettingsTheme.maxColoringPagesOnSmallScreenHeight && SettingsTheme.smallScreenHeight > Screen.height)
             {
                 break;
             }
@@ -567,10 +568,9 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
 
     public void LoadSavedThumbsAfter()
     {
-        // Loaded once; a second call while the coroutine is still running starts another load,
-        // since the flag is set only at its end.
-        if (!savedDrawingsLoaded)
-            StartCoroutine(LoadSavedThumbs());
+        // Loaded once; a second call while the coroutine is still running starts no other load.
+        if (!savedDrawingsLoaded && savedThumbsLoading == null)
+            savedThumbsLoading = StartCoroutine(LoadSavedThumbs());
     }
 
     IEnumerator LoadSavedThumbs() 

@@ -88,7 +88,7 @@ public class Puzzle : MonoBehaviour {
 	public void puzzleFromGallery(ColoringPageThumbnail thumb){
 		Singleton<Tracking> .Instance.logPuzzleShare ("Gallery: Pushed puzzle piece in Gallery");
 		if (Sharing.IsPackageInstalledOnAndroid (sharingMethods.Puzzle)) {
-			Singleton<Tracking>.Instance.logPuzzleShare ("Gallery: Pushed puzzle piece in Gallery");	
+			Singleton<Tracking>.Instance.logPuzzleShare ("Gallery: Puzzle app already installed: puzzle sent");	
 			Sharing.ShareImageFileOnAndroidWithMethod ("Puzzle", thumb.ColoringPageName+"_share.png", sharingMethods.Puzzle);
 		}
 		else{

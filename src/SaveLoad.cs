@@ -332,7 +332,7 @@ public class SaveLoad : Singleton<SaveLoad>
 		}
 		catch (Exception)
 		{
-			return false;
+			return failedSaveWrite(texture2DLarge, texture2DSmall, savingCamera.cullingMask);
 		}		
 
 		//share.png (with stamps and texts)
@@ -347,7 +347,7 @@ public class SaveLoad : Singleton<SaveLoad>
 		}
 		catch (Exception)
 		{
-			return false;
+			return failedSaveWrite(texture2DLarge, texture2DSmall, savingCamera.cullingMask);
 		}
 
 		// total.png
@@ -371,7 +371,7 @@ public class SaveLoad : Singleton<SaveLoad>
 		}
 		catch (Exception)
 		{
-			return false;
+			return failedSaveWrite(texture2DLarge, texture2DSmall, savingCamera.cullingMask);
 		}
 		
 		DestroyImmediate(texture2DLarge);
@@ -382,6 +382,21 @@ public class SaveLoad : Singleton<SaveLoad>
             Singleton<MandalaCreator>.Instance.ShowHelperLines(true);
 
 		return true;
+	}
+
+	// After a failed write the canvas is left as before the save: stamps and texts shown, the
+	// saving camera off with its culling mask, the helper lines back in the creator.
+	bool failedSaveWrite(Texture2D texture2DLarge, Texture2D texture2DSmall, int cullingMask)
+	{
+		Singleton<StampManager>.Instance.StampContainerParent.gameObject.SetActive(true);
+		Singleton<TextManager>.Instance.TextContainerParent.gameObject.SetActive(true);
+		savingCamera.gameObject.SetActive(false);
+		savingCamera.cullingMask = cullingMask;
+		DestroyImmediate(texture2DLarge);
+		DestroyImmediate(texture2DSmall);
+		if (WindowManager.instance.ActivePage == "mandalacreator")
+            Singleton<MandalaCreator>.Instance.ShowHelperLines(true);
+		return false;
 	}
 
 	public void SaveCreatedMandala()
@@ -428,7 +443,7 @@ public class SaveLoad : Singleton<SaveLoad>
 		}
 		catch (Exception)
 		{
-			return false;
+			return failedSaveWrite(texture2DLarge, texture2DSmall, culMask);
 		}
 		savingCamera.gameObject.SetActive(false);
 		var pixels = texture2DLarge.GetPixels32();
@@ -451,7 +466,7 @@ public class SaveLoad : Singleton<SaveLoad>
 		}
 		catch (Exception)
 		{
-			return false;
+			return failedSaveWrite(texture2DLarge, texture2DSmall, culMask);
 		}
 		
 		DestroyImmediate(texture2DLarge);
@@ -754,10 +769,11 @@ public class SaveLoad : Singleton<SaveLoad>
 
 		#region serialize and write
 
+		Stream stream = null;
 		try
 		{
 			UnifiedIO.File.CreateEmpty(DirFileName + ".xml");
-			var stream = UnifiedIO.File.GetWriteStream(DirFileName + ".xml");
+			stream = UnifiedIO.File.GetWriteStream(DirFileName + ".xml");
 			var serializer = new XmlSerializer(StampList.GetType());
 			serializer.Serialize(stream, StampList);
 			stream.Close();
@@ -769,6 +785,8 @@ public class SaveLoad : Singleton<SaveLoad>
 		}
 		catch (Exception)
 		{
+			if (stream != null)
+				stream.Close();
 			return false;
 		}
 		return true;
@@ -791,7 +809,7 @@ public class SaveLoad : Singleton<SaveLoad>
 
 		if (saveType != null)
 		{	
-			var stream = UnifiedIO.File.GetReadStream(filenaam + saveType);
+			using (var stream = UnifiedIO.File.GetReadStream(filenaam + saveType))
 			if (saveType == ".xml")
 			{
 				var serializer = new XmlSerializer(StampList.GetType());
@@ -801,7 +819,6 @@ public class SaveLoad : Singleton<SaveLoad>
 				var bf = new BinaryFormatter();
 				StampList = bf.Deserialize(stream) as List<StampSaveObject>;
 			}
-        	stream.Close();
 		}
 	}
 
@@ -817,13 +834,12 @@ public class SaveLoad : Singleton<SaveLoad>
 
 		if (saveType != null)
 		{
-			var stream = UnifiedIO.File.GetReadStream(filenaam + saveType);
+			using (var stream = UnifiedIO.File.GetReadStream(filenaam + saveType))
 			if (saveType == "_text.xml")
 			{
 				var serializer = new XmlSerializer(TextList.GetType());
 				TextList = serializer.Deserialize(stream) as List<TextSaveObject>;
 			}
-			stream.Close();
 		}
 	}
 

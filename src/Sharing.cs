@@ -134,7 +134,9 @@ public static class Sharing {
 			File.Copy (MonkeysPath.SavingDataPath + "/" + imageFileName, MonkeysPath.InternalPath + "/tempshare/" + fileName);
 			//Share the temporary files through the file provider
 			ShareImageAndTextThroughFileProvider ( fileName, MonkeysPath.InternalPath, "tempshare", message, method);
-		} catch (Exception){}
+		} catch (Exception){
+			PopupManager.instance.ShowNotification("Sharing your artwork failed. ");
+		}
 
 		#endif	
 	}
@@ -148,7 +150,7 @@ public static class Sharing {
 		AndroidJavaObject intent = new AndroidJavaObject ("android.content.Intent");
 		intent.Call<AndroidJavaObject>("setAction", new object[] {intentClass.GetStatic<string>("ACTION_SEND")});
 		if (method != sharingMethods.Email) {
-			intent.Call<AndroidJavaObject> ("setType", new object[] {"image/jpeg"});
+			intent.Call<AndroidJavaObject> ("setType", new object[] {fileName.EndsWith (".png") ? "image/png" : "image/jpeg"});
 		} else {
 			intent.Call<AndroidJavaObject> ("setType", new object[] {"message/rfc822"});
 		}

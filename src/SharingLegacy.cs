@@ -129,9 +129,9 @@ public static class SharingLegacy{
 		intentObject.Call<AndroidJavaObject>("setAction", intentClass.GetStatic<string>("ACTION_SEND"));
 
 		// E-mail uses message/rfc822, which limits the chooser to mail clients. Every other method
-		// declares a JPEG, including files that the gallery names "_share.png".
+		// declares the image type of the file's name.
 		if(method!= sharingMethods.Email){
-			intentObject.Call<AndroidJavaObject>("setType", "image/jpeg");
+			intentObject.Call<AndroidJavaObject>("setType", fullPath.EndsWith(".png") ? "image/png" : "image/jpeg");
 		}
 		else {
 			intentObject.Call<AndroidJavaObject>("setType", "message/rfc822");

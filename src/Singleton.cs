@@ -21,7 +21,7 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
     {
         get
         {
-            // After any instance is destroyed this returns null, so an object touched during
+            // Once the application quits this returns null, so an object touched during
             // shutdown does not respawn a new manager.
             if (applicationIsQuitting)
             {
@@ -60,10 +60,9 @@ public class Singleton<T> : MonoBehaviour where T : MonoBehaviour
             }
         }
     }
-    public void OnDestroy()
+    public void OnApplicationQuit()
     {
-        // Set on destruction of any instance, not only at quit. After that, Instance returns null
-        // for the rest of the run.
+        // Set at quit only, so an instance destroyed while the game runs is found or made again.
         applicationIsQuitting = true;
     }
 }

@@ -331,7 +331,8 @@ public class StampManager : Singleton<StampManager>
                     loadedPool.Add(sprite.name, true);
                     if (!firstStampActivated)
                     {
-                        // Unlike the second loop, this does not turn on the first item's Toggle.
+                        // As in the second loop, the first item's Toggle is turned on.
+                        currentStamp.GetComponent<Toggle>().isOn = true;
                         stampDrawer.StampTemplate = currentStamp;
                         firstStampActivated = true;
 

@@ -692,10 +692,9 @@ public class TextManager : Singleton<TextManager> {
         for (int i = 0; i < text.Length; i++) {
             char c = text[i];
             if (!specialCharacters.Contains(c)) {
-                // Any character that is not in the list and is found in the current font or the
-                // first Latin font allows the choice right away.
-                if (textInEditMode.FontAsset.HasCharacter(c) || latinFonts[0].HasCharacter(c)) {
-                    return true;
+                // A character that is not in the list must be in the first Latin font.
+                if (latinFonts[0].HasCharacter(c)) {
+                    continue;
                 }
 
                 containsNonLatinChar = true;

@@ -33,7 +33,7 @@ public class TextObject : MonoBehaviour
         get { return textContainer.transform.GetSiblingIndex(); }
     }
 
-    private RectTransform textContainerRect { set { textContainerRect = value; } get { return textContainer.GetComponent<RectTransform>(); } }
+    private RectTransform textContainerRect { set { textContainer = value.gameObject; } get { return textContainer.GetComponent<RectTransform>(); } }
     public RectTransform ToolsetRect { set { toolsetRect = value; } get { return toolsetRect; } }
     public RectTransform TextContainerRect { set { textContainerRect = value; } get { return textContainerRect; } }
     public TextMeshProUGUI TextField { get { return textField; } set { textField = value; } }
@@ -741,7 +741,7 @@ public class TextObject : MonoBehaviour
     /// <summary>
     /// The bar is mirrored to the opposite side, tested against the borders, then mirrored back. It
     /// only reports true if the opposite side is not fully outside at both the top and the bottom.
-    /// The GameObject is switched off and on around the test.
+    /// The bar is switched off and on around the test.
     /// </summary>
     private bool IsOppositeButtonBarPositionInView()
     {
@@ -749,7 +749,7 @@ public class TextObject : MonoBehaviour
         int anchor = ButtonsParent.anchoredPosition.y < 0 ? 0 : 1;
         ButtonsParent.anchorMin = new Vector2(0.5f, anchor);
         ButtonsParent.anchorMax = new Vector2(0.5f, anchor);
-        this.gameObject.SetActive(false);
+        ButtonsParent.gameObject.SetActive(false);
         bool pTopCrossedBorder = false;
         bool pBottomCrossedBorder = false;
 
@@ -758,7 +758,7 @@ public class TextObject : MonoBehaviour
         anchor = ButtonsParent.anchoredPosition.y < 0 ? 0 : 1;
         ButtonsParent.anchorMin = new Vector2(0.5f, anchor);
         ButtonsParent.anchorMax = new Vector2(0.5f, anchor);
-        this.gameObject.SetActive(true);
+        ButtonsParent.gameObject.SetActive(true);
         if (pTopCrossedBorder && pBottomCrossedBorder)
             return false;
         else

@@ -224,6 +224,11 @@ public class CanvasToolsTests
         Typed("12 + 3 = 15!");
         Assert.False(text.IsNonLatin);
         Assert.Equal("Pacifico SDF", text.Font);
+        // Latin letters beside others, and letters that only the non-Latin font has, keep it.
+        Typed("Hi Ёж");
+        Assert.True(text.IsNonLatin);
+        Typed("Ёжик");
+        Assert.True(text.IsNonLatin);
         game.AssertNoException();
     }
 

@@ -63,6 +63,8 @@ public class ColoringTests
         }
         // A page in no list; small screens leave it out, this one shows it.
         WritePng(Path.Combine(resources, "ColoringPagesSheet", "Carnaval_1.png"), 8, 8);
+        // An asset of a page's name that is no sprite (the texture beside it) loads first and is passed over.
+        File.WriteAllBytes(Path.Combine(resources, "ColoringPagesSheet", "People-partying_c_10.bytes"), new byte[1]);
 
         Game game = Game.Start(data, "--resources", resources).Do("frames 2");
         game.AssertNoException();
@@ -146,12 +148,15 @@ public class ColoringTests
         Assert.Equal(DrawingModes.fill, DrawerMain.Instance.ActiveDrawingMode);
         Assert.True(Host.Find("UI/CanvasGUI/Bottom/Tools/Fill").GetComponent<Toggle>().isOn);
 
-        // Chosen colours go when a page opens again; the zoom explanation does not come back.
+        // Chosen colours go when a page opens again, and so does the page's texture; the zoom
+        // explanation does not come back.
+        Texture2D first = page.sprite.texture;
         game.Do("press Popups/ZoomExplain/OK", PickColor + 2, "press UI/CanvasGUI/FunctionBarColoringTools/Home", Game.AdClosed,
                 "press UI/IndexScreen/Pages", PressPage(Pages.Name), "frames 3");
         game.AssertNoException();
         Assert.Equal("canvas", WindowManager.instance.ActivePage);
         Assert.Equal(PopupType.none, PopupScreen.CurrentlyOpenPopup);
+        Assert.True(first == null && page.sprite.texture != null);
         Assert.Equal((Color32)Color.black, (Color32)DrawerMain.Instance.CurColor);
         Assert.Equal(0, Host.Find("UI/CanvasGUI/Bottom/SelectBars/colorbar/History").transform.childCount);
     }

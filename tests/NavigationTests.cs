@@ -148,7 +148,10 @@ public class NavigationTests
 
     static void DesignInCategoriesBody(string data)
     {
-        Game game = StartWithCategories(data).Do(Ix + "Creator", Pop + "ZoomExplain/OK", "drag 300 700 420 900", "back", Pop + "SaveMandalaGoingHome/FreeContent/Yes");
+        // An asset of a page's name that is no sprite (the texture beside it) loads first and is passed over.
+        string resources = Pages.WithLines();
+        File.WriteAllBytes(Path.Combine(resources, "ColoringPagesSheet", Pages.Name + ".bytes"), new byte[1]);
+        Game game = StartWithCategories(data, "--resources", resources).Do(Ix + "Creator", Pop + "ZoomExplain/OK", "drag 300 700 420 900", "back", Pop + "SaveMandalaGoingHome/FreeContent/Yes");
         Assert.Equal(new[] { "New", "My Designs", "People", "Presents" }, Categories());
         game.AssertNoException();
     }

@@ -97,8 +97,8 @@ public class SharingTests
             "press " + SharePopup + "Whatsapp", "press " + SharePopup + "Mail");
         game.AssertNoException();
         Assert.Equal(Shares(game, ".png",
-            "chooser \"Share\" action=android.intent.action.SEND type=image/jpeg text=\"" + Message + "\"",
-            "action=android.intent.action.SEND type=image/jpeg package=" + Whatsapp + " text=\"" + Message + "\"",
+            "chooser \"Share\" action=android.intent.action.SEND type=image/png text=\"" + Message + "\"",
+            "action=android.intent.action.SEND type=image/png package=" + Whatsapp + " text=\"" + Message + "\"",
             "chooser \"Share\" action=android.intent.action.SEND type=message/rfc822 text=\"" + Message + "\""), Intents(game));
         string copy = Assert.Single(Directory.GetFiles(Path.Combine(game.Data, "tempshare")));
         Assert.Equal(File.ReadAllBytes(SharePng(game)), File.ReadAllBytes(copy));
@@ -115,7 +115,7 @@ public class SharingTests
         Assert.Equal(new[]
         {
             "intent: chooser \"Share\" action=android.intent.action.SEND type=image/jpeg text=\"" + Message + "\" stream=file://" + temp + " file=" + temp,
-            "intent: action=android.intent.action.SEND type=image/jpeg package=" + Twitter + " text=\"" + Message + "\" stream=file://" + saved + " file=" + saved,
+            "intent: action=android.intent.action.SEND type=image/png package=" + Twitter + " text=\"" + Message + "\" stream=file://" + saved + " file=" + saved,
         }, Intents(game));
         Assert.Equal(Singleton<SaveLoad>.Instance.sharingTexture.width, Game.Image(temp).width);
     }
@@ -161,7 +161,7 @@ public class SharingTests
         // With OK the saved picture is sent on focus, once.
         AndroidDevice.InstalledPackages.Remove("com.party.puzzle");
         game.Do("press " + Thumb + "puzzle", "press Popups/PuzzleAskDownload/OK", "install com.party.puzzle", "focus", "focus", "frames 2");
-        Assert.Equal(Shares(game, ".png", "action=android.intent.action.SEND type=image/jpeg package=com.party.puzzle text=\"Puzzle\""), Intents(game));
+        Assert.Equal(Shares(game, ".png", "action=android.intent.action.SEND type=image/png package=com.party.puzzle text=\"Puzzle\""), Intents(game));
         // Installed: the thumbnail's button sends at once.
         game.Do("press " + Thumb + "puzzle");
         game.AssertNoException();
