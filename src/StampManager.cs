@@ -90,14 +90,14 @@ public class StampManager : Singleton<StampManager>
     // Called by a drawer manager
     public void DeactivateEditModeIfClickedOnNonUIObject()
     {
-        PointerEventData pPtr = new PointerEventData(EventSystem.current)
+        PointerEventData pointerData = new PointerEventData(EventSystem.current)
         {
             position = Input.mousePosition
         };
 
         List<RaycastResult> results = new List<RaycastResult>();
 
-        EventSystem.current.RaycastAll(pPtr, results);
+        EventSystem.current.RaycastAll(pointerData, results);
         // Only a tap that hits no UI at all closes edit mode; a tap on any raycast target, stamp
         // or not, keeps it open.
         if (results.Count == 0)
@@ -137,9 +137,9 @@ public class StampManager : Singleton<StampManager>
     {
         // Vector3.zero means no position was given, so the stamp goes on the spawn grid; a real
         // drop exactly at the origin would be put on the grid too.
-        bool custombool = pPosition != Vector3.zero;
+        bool hasGivenPosition = pPosition != Vector3.zero;
         StampObject newActiveStamp = Instantiate(stampContainerPrefab, stampContainerParent).GetComponent<StampObject>();
-        newActiveStamp.SetDefaultValues(!custombool ? GetNextPositionOnSpawnGrid() : pPosition, sourceSprite);
+        newActiveStamp.SetDefaultValues(!hasGivenPosition ? GetNextPositionOnSpawnGrid() : pPosition, sourceSprite);
         // The create entry goes on the undo stack before edit mode starts, and true is passed on
         // so no change snapshot is taken for a brand-new stamp.
         Singleton<DrawerMain>.Instance.addToUndoStack(new UndoStackObject(newActiveStamp.gameObject, UndoAction.CreateStamp));
@@ -161,10 +161,10 @@ public class StampManager : Singleton<StampManager>
         // Cells are square, a tenth of the screen height. For example, on a 1920x1080 screen a
         // cell is 108 px and the grid has 7 columns, so the row is centred at 960 - 378 + 54 = 636
         // for column 0.
-        float onSpawnCellSize = Screen.height * 0.1f;
-        Vector3 loc = new Vector3(
-                                  Screen.width / 2f - maxStampsOnEachAxis.x * onSpawnCellSize / 2 + stampSpawnIndex.x * onSpawnCellSize + onSpawnCellSize / 2,
-                                  Screen.height / 3 * 2 + (onSpawnCellSize - stampSpawnIndex.y * onSpawnCellSize),
+        float spawnCellSize = Screen.height * 0.1f;
+        Vector3 spawnPosition = new Vector3(
+                                  Screen.width / 2f - maxStampsOnEachAxis.x * spawnCellSize / 2 + stampSpawnIndex.x * spawnCellSize + spawnCellSize / 2,
+                                  Screen.height / 3 * 2 + (spawnCellSize - stampSpawnIndex.y * spawnCellSize),
                                   -2
                                  );
 
@@ -181,7 +181,7 @@ public class StampManager : Singleton<StampManager>
             }
         }
 
-        return loc;
+        return spawnPosition;
     }
 
     public void ResetStampSpawnGrid()
@@ -193,13 +193,13 @@ public class StampManager : Singleton<StampManager>
     #region Booleans
     public bool IsStampUnderRaycast()
     {
-        PointerEventData pPtr = new PointerEventData(EventSystem.current)
+        PointerEventData pointerData = new PointerEventData(EventSystem.current)
         {
             position = Input.mousePosition
         };
 
         List<RaycastResult> results = new List<RaycastResult>();
-        EventSystem.current.RaycastAll(pPtr, results);
+        EventSystem.current.RaycastAll(pointerData, results);
 
         foreach (RaycastResult resultsElement in results)
         {
@@ -237,7 +237,7 @@ public class StampManager : Singleton<StampManager>
 
         // This edits the prefab asset itself, so it must run before any stamp is instantiated from
         // it; Start calls it before any stamps are loaded.
-        StampObject stampObject = stampContainerPrefab.transform.gameObject.GetComponent<StampObject>();
+        StampObject stampObject = stampContainerPrefab.GetComponent<StampObject>();
         const int nodeOffset = 30;
 
         
@@ -250,7 +250,7 @@ public class StampManager : Singleton<StampManager>
         {
              // Screens 800 px high or more keep a factor of 1; smaller ones shrink down to 0.5.
              // For example, 600 px gives 0.75.
-             canvasFactor = Mathf.Clamp((float)Screen.height / NODE_TOOLSET_SWITCH, 0.5f, 1);
+             canvasFactor = Mathf.Clamp(Screen.height / NODE_TOOLSET_SWITCH, 0.5f, 1);
         }
         stampObject.ToolsetRect.localScale = Vector3.one * canvasFactor;
         // With factor f the anchors reach out by 1 - f on each side, so the toolset rect grows by
@@ -278,21 +278,21 @@ public class StampManager : Singleton<StampManager>
 
     public Sprite GetSprite(string pSpriteName)
     {
-        Sprite sp = null;
+        Sprite sprite = null;
 
         try
         {
             // Looks the sprite up on the bar item of the same name; any failure on this path falls
             // through to the deprecated sprite set.
-            sp = GameObject.Find(pSpriteName).transform.GetChild(0).gameObject.GetComponent<Image>().sprite;
+            sprite = GameObject.Find(pSpriteName).transform.GetChild(0).gameObject.GetComponent<Image>().sprite;
         }
         catch
         {
             // First() throws if no deprecated sprite has that name, so an unknown name from a save
             // raises an exception here.
-            sp = Resources.LoadAll<Sprite>("Stampsheet/Deprecated").Where(s => s.name == pSpriteName).First();
+            sprite = Resources.LoadAll<Sprite>("Stampsheet/Deprecated").Where(s => s.name == pSpriteName).First();
         }
-        return sp;
+        return sprite;
     }
 
     private void InitializeStampMothers()
@@ -301,23 +301,23 @@ public class StampManager : Singleton<StampManager>
         Sprite sprite;
         bool firstStampActivated = false;
         Dictionary<string, bool> loadedPool = new Dictionary<string, bool>();
-        UnityEngine.Object[] commonStamps = Resources.LoadAll("Stampsheet/Theme");
-        UnityEngine.Object[] themeStamps = Resources.LoadAll("Stampsheet/Common");
+        UnityEngine.Object[] themeStamps = Resources.LoadAll("Stampsheet/Theme");
+        UnityEngine.Object[] commonStamps = Resources.LoadAll("Stampsheet/Common");
 
-        UnityEngine.Object[] stamps = new UnityEngine.Object[themeStamps.Length + commonStamps.Length];
-        for (int i = 0; i <= commonStamps.Length - 1; i++) { stamps[i] = commonStamps[i]; }
-        for (int i = 0; i <= themeStamps.Length - 1; i++) { stamps[i + commonStamps.Length] = themeStamps[i]; }
+        UnityEngine.Object[] stamps = new UnityEngine.Object[commonStamps.Length + themeStamps.Length];
+        for (int i = 0; i < themeStamps.Length; i++) { stamps[i] = themeStamps[i]; }
+        for (int i = 0; i < commonStamps.Length; i++) { stamps[i + themeStamps.Length] = commonStamps[i]; }
 
         // The panel is widened to 0.8 of its height per loaded asset, matching the 0.8 template
         // scale; non-sprite assets add width too.
-        stampsPanel.offsetMax = new Vector2((stamps.GetLength(0) * stampsPanel.rect.height) * 0.8f, stampsPanel.rect.height);
+        stampsPanel.offsetMax = new Vector2((stamps.Length * stampsPanel.rect.height) * 0.8f, stampsPanel.rect.height);
 
-        for (int sortedName = 0; sortedName < Stamporder.sortedStamps.Length; sortedName++)
+        for (int sortedIndex = 0; sortedIndex < Stamporder.sortedStamps.Length; sortedIndex++)
         {
             // Activate stamps in the order provided by the stamp sorter
             foreach (UnityEngine.Object stamp in stamps)
             {
-                if (stamp.GetType() == typeof(Sprite) && stamp.name == Stamporder.sortedStamps[sortedName])
+                if (stamp.GetType() == typeof(Sprite) && stamp.name == Stamporder.sortedStamps[sortedIndex])
                 {
                     currentStamp = Instantiate(stampTemplatePrefab);
                     currentStamp.name = stamp.name;

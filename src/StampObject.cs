@@ -22,7 +22,7 @@ public class StampObject : MonoBehaviour
 
     private Vector3 previousContainerPosition = Vector3.zero;
 
-    private Vector2 rotationVector, resizeDifference = (Vector2)Vector3.zero, loadedSizeDelta = Vector2.zero;
+    private Vector2 rotationVector, resizeDifference = Vector2.zero, loadedSizeDelta = Vector2.zero;
     private float toolAngle, RadiansToDegrees = 57.295776f;
     /// <summary>
     /// Holds min x, min y, max x and max y in screen space; it is rebuilt from the zoom state every
@@ -372,9 +372,9 @@ public class StampObject : MonoBehaviour
 
     #region Setters
 
-    public void ToggleToolset(bool pBool)
+    public void ToggleToolset(bool pActive)
     {
-        toolset.SetActive(pBool);
+        toolset.SetActive(pActive);
     }
 
     public void SetLoadedValues(float pX, float pY, float pW, float pH, float? pRZ, float? pFlipX, float? pFlipY, string pName, int pSortingOrder)
@@ -382,11 +382,11 @@ public class StampObject : MonoBehaviour
         LoadedFromSave = true;
         stampImage.sprite = Singleton<StampManager>.Instance.GetSprite(pName);
 
-        stampContainerRect.eulerAngles = new Vector3(0, 0, pRZ == null ? 0 : (float)pRZ);
+        stampContainerRect.eulerAngles = new Vector3(0, 0, pRZ ?? 0);
         stampContainerRect.localScale = Vector3.one;
         // Only exactly -1 counts as flipped; null, from older saves, means not flipped.
-        flipXOnLoad = pFlipX == null ? false : (float)pFlipX == -1;
-        flipYOnLoad = pFlipY == null ? false : (float)pFlipY == -1;
+        flipXOnLoad = pFlipX == -1;
+        flipYOnLoad = pFlipY == -1;
         stampContainerRect.position = new Vector3(pX, pY, -2);
 
         loadedSizeDelta = new Vector2(pW, pH);
