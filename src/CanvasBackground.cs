@@ -8,7 +8,7 @@ public class CanvasBackground : Singleton<CanvasBackground>
     int bannerHeightPixels;
     int canvasMinY;
     int canvasHeight;
-    int lastScreenHieghtUsed;
+    int lastScreenHeightUsed;
     public float bottomPercentageFree;
 
     [SerializeField]
@@ -43,7 +43,7 @@ public class CanvasBackground : Singleton<CanvasBackground>
 
         Debug.Log("Screentest height: " + Screen.height);
 
-        lastScreenHieghtUsed = Screen.height;
+        lastScreenHeightUsed = Screen.height;
 
         whiteBackground.transform.localScale = new Vector3(100000, 100000, 0.1f);
 
@@ -54,7 +54,7 @@ public class CanvasBackground : Singleton<CanvasBackground>
         gameObject.transform.position = new Vector3 (0, canvasMinY, 0);
 
         Coloring.Instance.handleCanvasSizeChange();
-        MandalaCreator.Instance.changeCanvasSize();
+        MandalaCreator.Instance.handleCanvasSizeChange();
 
         FillDrawer.Instance.handleCanvasSizeChange();
         SaveLoad.Instance.handleCanvasSizeChange();
@@ -75,10 +75,10 @@ public class CanvasBackground : Singleton<CanvasBackground>
         return Mathf.RoundToInt ((Screen.height / 1000f) * AdvertisingManager.Instance.GetBannerHeight());
     }
 
-    public void checkChangedScreenHieght()
+    public void checkChangedScreenHeight()
     {
         // Removing the ads on the canvas leaves the banner's room until the next page switch.
-        if (Screen.height != lastScreenHieghtUsed || bannerHeightPixels != currentBannerHeightPixels())
+        if (Screen.height != lastScreenHeightUsed || bannerHeightPixels != currentBannerHeightPixels())
         {
             if (WindowManager.instance.ActivePage != "canvas")
             {

@@ -94,13 +94,13 @@ public class Coloring : Singleton<Coloring> {
 	ColoringPageThumbnail activeColoringpageThumbnail;
 
 	// create clear canvas 
-	public void loadKleurplaatFromImage(ColoringPageThumbnail KleurplaatTumbnail){
+	public void loadKleurplaatFromImage(ColoringPageThumbnail kleurplaatThumbnail){
 		
-		activeColoringpageThumbnail = KleurplaatTumbnail;
-		KleurplaatTumbnail.ShowClick ();
+		activeColoringpageThumbnail = kleurplaatThumbnail;
+		kleurplaatThumbnail.ShowClick ();
 		WindowManager.instance.ShowColoringCanvasBackground (true);
 
-		CanvasBackground.Instance.checkChangedScreenHieght();
+		CanvasBackground.Instance.checkChangedScreenHeight();
 		DrawerMain.Instance.ClearCanvas();
 
 		kleurplaatOffset1.gameObject.SetActive (false);
@@ -108,30 +108,30 @@ public class Coloring : Singleton<Coloring> {
 
 		PushNotifier.ScheduleNotificationFinishColoringPage ();
 
-		currentThumbnailObject = KleurplaatTumbnail.gameObject;
-		name = KleurplaatTumbnail.ColoringPageName;
+		currentThumbnailObject = kleurplaatThumbnail.gameObject;
+		name = kleurplaatThumbnail.ColoringPageName;
 
 		// create templated coloring page from clear canvas + save drawing
-		if (KleurplaatTumbnail.IsColoringPage && KleurplaatTumbnail.IsSavedDrawing) {											// coloring page and saved drawing
+		if (kleurplaatThumbnail.IsColoringPage && kleurplaatThumbnail.IsSavedDrawing) {											// coloring page and saved drawing
 			
 			WindowManager.instance.SwitchToPage("canvas");
 
-			if (KleurplaatTumbnail.IsCreatedMandala) {																			//created mandala
+			if (kleurplaatThumbnail.IsCreatedMandala) {																			//created mandala
 				currentType = ColoringPageTypes.ColoredLoadedMandala;
 			} else {
 				currentType = ColoringPageTypes.LoadedColoringPage;
 			}
-			StartCoroutine (loadKleurplaat (name, KleurplaatTumbnail.IsMysteryColoringPage, true, KleurplaatTumbnail.IsCreatedMandala));
+			StartCoroutine (loadKleurplaat (name, kleurplaatThumbnail.IsMysteryColoringPage, true, kleurplaatThumbnail.IsCreatedMandala));
 
 			DrawerMain.Instance.BoolCanvasClear = false;										
 			DrawerMain.Instance.BoolSaveNecessary = false;
-			MainColorBarController.Instance.LoadColorHystory (name);
+			MainColorBarController.Instance.LoadColorHistory (name);
 
 			Tracking.Instance.logScreen("Canvas: Colored Coloring Page");
 
 		} 
 		// create clear drawing page with still there drawing
-		else if (!KleurplaatTumbnail.IsColoringPage && KleurplaatTumbnail.IsSavedDrawing) {										// not coloring page and saved drawing
+		else if (!kleurplaatThumbnail.IsColoringPage && kleurplaatThumbnail.IsSavedDrawing) {										// not coloring page and saved drawing
 
 			WindowManager.instance.SwitchToPage("canvas");
 
@@ -152,7 +152,7 @@ public class Coloring : Singleton<Coloring> {
 			Tracking.Instance.logScreen("Canvas: Colored Blank Page");
 
 			loadedDrawingGameObject.SetActive(true);
-			KleurplaatTumbnail.ResetClick ();
+			kleurplaatThumbnail.ResetClick ();
 
 		} 
 		// create clear coloring page
@@ -162,13 +162,13 @@ public class Coloring : Singleton<Coloring> {
 
 			loadedDrawingGameObject.SetActive (false);
 	
-			if (KleurplaatTumbnail.IsCreatedMandala) {																			//created mandala
+			if (kleurplaatThumbnail.IsCreatedMandala) {																			//created mandala
 				currentType = ColoringPageTypes.CleanLoadedMandala;
 			} else {
 				currentType = ColoringPageTypes.CleanColoringPage;
 			}
 
-			StartCoroutine (loadKleurplaat (name, false, false, KleurplaatTumbnail.IsCreatedMandala));
+			StartCoroutine (loadKleurplaat (name, false, false, kleurplaatThumbnail.IsCreatedMandala));
 
 			DrawerMain.Instance.BoolCanvasClear = true;											
 			DrawerMain.Instance.BoolSaveNecessary = false;
@@ -228,8 +228,7 @@ public class Coloring : Singleton<Coloring> {
 		if (kleurplaatRenderer.sprite != null)
 			Destroy(kleurplaatRenderer.sprite.texture);
 		Destroy(kleurplaatRenderer.sprite);
-		Sprite tempSprite = Sprite.Create (kleurplaatTexture, new Rect (0, 0, kleurplaatTexture.width, kleurplaatTexture.height), new Vector2 (0, 0), 1f / scaleFactor);
-		kleurplaatRenderer.sprite = tempSprite;
+		kleurplaatRenderer.sprite = Sprite.Create (kleurplaatTexture, new Rect (0, 0, kleurplaatTexture.width, kleurplaatTexture.height), new Vector2 (0, 0), 1f / scaleFactor);
 		kleurplaatRenderer.transform.localPosition = new Vector3 (offsetLeft - ZoomContainer.Instance.transform.localPosition.x, offsetBottom - ZoomContainer.Instance.transform.localPosition.y, 0);
 
 		if (Screen.height< 1200 && Screen.height > SettingsTheme.smallScreenHeight) {
@@ -279,7 +278,7 @@ public class Coloring : Singleton<Coloring> {
 			SaveLoad.Instance.DrawDrawingOnCanvas(naam);
 			loadedDrawingGameObject.SetActive(true);
 			yield return 2;
-			MainColorBarController.Instance.LoadColorHystory (naam);									//load color , where it were used for some reasons reset when loading drawing
+			MainColorBarController.Instance.LoadColorHistory (naam);									//load color , where it were used for some reasons reset when loading drawing
 		}
 		if (activeColoringpageThumbnail) {
 			activeColoringpageThumbnail.ResetClick ();
@@ -307,22 +306,22 @@ public class Coloring : Singleton<Coloring> {
 		TextAsset bindata = Resources.Load(coloringpageFolder + deliveredScalefolder + filenameColoringPage) as TextAsset;	// specify coloringpage name
 		if (bindata == null) {											// this coloring page is deprecated and has to be searched for elsewhere
 			bindata = Resources.Load(deprecatedPath + deliveredScalefolder + filenameColoringPage) as TextAsset;			
-			Texture2D kleurplaatTexture = new Texture2D(1,1,TextureFormat.Alpha8, false);
+			Texture2D deprecatedTexture = new Texture2D(1,1,TextureFormat.Alpha8, false);
 
 			if (bindata == null)
-				return kleurplaatTexture;
+				return deprecatedTexture;
 
-			kleurplaatTexture.filterMode = FilterMode.Point;
-			kleurplaatTexture.LoadImage(bindata.bytes);
+			deprecatedTexture.filterMode = FilterMode.Point;
+			deprecatedTexture.LoadImage(bindata.bytes);
 
-			return kleurplaatTexture;
+			return deprecatedTexture;
 
 		}
 
-		Texture2D kleurplaatTexture2 = new Texture2D(1,1,TextureFormat.Alpha8, false);
-		kleurplaatTexture2.filterMode = FilterMode.Point;
-		kleurplaatTexture2.LoadImage(bindata.bytes);
-		return kleurplaatTexture2;
+		Texture2D kleurplaatTexture = new Texture2D(1,1,TextureFormat.Alpha8, false);
+		kleurplaatTexture.filterMode = FilterMode.Point;
+		kleurplaatTexture.LoadImage(bindata.bytes);
+		return kleurplaatTexture;
 	}
 
 	//Initializes floodfill environment -> texture
@@ -335,8 +334,6 @@ public class Coloring : Singleton<Coloring> {
 	IEnumerator ScanForFloodfillInCoroutine(bool useCreatedMandala)
 	{
 		int oldCullingMask = mainCam.cullingMask;
-
-		float startTime =  Time.realtimeSinceStartup;
 
 		if(useCreatedMandala) {
 			mainCam.cullingMask = 1 << LayerMask.NameToLayer("Default");													//Only draw Mandalador layer
@@ -360,8 +357,8 @@ public class Coloring : Singleton<Coloring> {
 	//floodfillenvironment from taken from saveloader
 	private void scanForFloodFillPhase2(){
 		readingColors = SaveLoad.Instance.SavingTextureClean.GetPixels32 ();
-		int x = readingColors.Length - Screen.width;
-		int y = Screen.width - 1;
+		int lastRowStart = readingColors.Length - Screen.width;
+		int lastColumn = Screen.width - 1;
 		int size = readingColors.Length;
 		byte threshold = 240;
 		for (int i = 0; i < size; i++) {
@@ -369,11 +366,11 @@ public class Coloring : Singleton<Coloring> {
 		}
 		for (int i = 0; i < Screen.width; i++) {
 			boolReadingColor [i] = true;
-			boolReadingColor [i + x] = true;
+			boolReadingColor [i + lastRowStart] = true;
 		}
 		for (int i = 0; i < size; i += Screen.width) {
 			boolReadingColor [i] = true;
-			boolReadingColor [i + y] = true;
+			boolReadingColor [i + lastColumn] = true;
 		}
 
 		fillDrawer.ActivateDrawer ();
@@ -416,16 +413,16 @@ public class Coloring : Singleton<Coloring> {
 	//create clear mystery canvas
 	public void ShowMysteryCanvas(){
 
-		Sprite tempSprite = initColoringPageIndex.ColoringPageResources[random.Next(initColoringPageIndex.ColoringPageResources.Length)] as Sprite;
-		if (tempSprite == null) {
-			tempSprite = initColoringPageIndex.ColoringPageResources[random.Next(initColoringPageIndex.ColoringPageResources.Length)] as Sprite;
+		Sprite mysterySprite = initColoringPageIndex.ColoringPageResources[random.Next(initColoringPageIndex.ColoringPageResources.Length)] as Sprite;
+		if (mysterySprite == null) {
+			mysterySprite = initColoringPageIndex.ColoringPageResources[random.Next(initColoringPageIndex.ColoringPageResources.Length)] as Sprite;
 		}
-		if (tempSprite == null) {
+		if (mysterySprite == null) {
 			PopupManager.instance.CloseAllPopups();
 			return;
 		}
 
-		name = tempSprite.name;
+		name = mysterySprite.name;
 
 		WindowManager.instance.ShowColoringCanvasBackground (true);
 		DrawerMain.Instance.ClearCanvas();
@@ -436,7 +433,7 @@ public class Coloring : Singleton<Coloring> {
 
 		DrawerMain.Instance.DrawingEnabled = false;
 		DrawerMain.Instance.BoolSaveNecessary = false;
-		StartCoroutine (loadKleurplaat (tempSprite.name, true, false, false));							//load one from neccessary bin with mystery page flag
+		StartCoroutine (loadKleurplaat (mysterySprite.name, true, false, false));							//load one from neccessary bin with mystery page flag
 		WindowManager.instance.ActivateDrawingToolButton("Fill", false);
 		MainColorBarController.Instance.ResetColorBar();
 

@@ -100,7 +100,7 @@ public class MainColorBarController : Singleton<MainColorBarController>
         PlayerPrefs.SetString("colorHistory_" + drawingName, string.Join(";", saved.ToArray()));
     }
 
-    public void LoadColorHystory(string drawingName)
+    public void LoadColorHistory(string drawingName)
     {
         colorHistory.Clear();
         string saved = PlayerPrefs.GetString("colorHistory_" + drawingName);

@@ -46,7 +46,7 @@ public class MandalaCreator : Singleton<MandalaCreator>
     }
 
     /// <summary>Draws the helper lines from the centre to beyond the canvas' edge.</summary>
-    public void changeCanvasSize()
+    public void handleCanvasSizeChange()
     {
         foreach (Transform line in helperLines.transform)
         {

@@ -135,7 +135,7 @@ public class WindowManager : MonoBehaviour {
 		windowNavigation.ResetTrigger ("trgShowColoringpages");
 		windowNavigation.ResetTrigger ("trgShowIndex");
 
-		Singleton<CanvasBackground>.Instance.checkChangedScreenHieght ();
+		Singleton<CanvasBackground>.Instance.checkChangedScreenHeight ();
 
 		if (SettingsTheme.UseCategories) {
 			if (page == "index" || page == "selectcoloringpage") {
