@@ -58,7 +58,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
 	private Dictionary<string, GameObject>  savedDrawingThumbnails = new Dictionary<string, GameObject>();
     private Dictionary<string, GameObject> categoryPanels = new Dictionary<string, GameObject>();
     private Dictionary<string, GameObject> categoryThumbnails = new Dictionary<string, GameObject>();
-	private string name, filename;
+	private string savedDrawingName, filename;
     private string activeCategory;
 	private bool savedDrawingsLoaded;
 	private Coroutine savedThumbsLoading;
@@ -149,7 +149,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
                     {
                         // Only the first design creates the category, so its thumbnail is the
                         // newest one.
-                        adCategory(myDesignsCategoryName, sprite);
+                        addCategory(myDesignsCategoryName, sprite);
                     }
 
                     // The panel prefab differs per theme: the layout group a thumbnail goes into
@@ -160,11 +160,11 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
                         // Keys here end in "_thumb.png", ten characters, so Substring(0, Length -
                         // 10) gives the design name; a key with "_thumb" elsewhere and a shorter
                         // tail would cut the wrong part or throw.
-                        AdColoringPageThumbnail(sprite, p.Key.Substring(0, p.Key.Length - 10), categoryPanels[myDesignsCategoryName].transform.GetChild(1).gameObject, true);
+                        AddColoringPageThumbnail(sprite, p.Key.Substring(0, p.Key.Length - 10), categoryPanels[myDesignsCategoryName].transform.GetChild(1).gameObject, true);
                     }
                     else
                     {
-                        AdColoringPageThumbnail(sprite, p.Key.Substring(0, p.Key.Length - 10), categoryPanels[myDesignsCategoryName].transform.GetChild(2).gameObject, true);
+                        AddColoringPageThumbnail(sprite, p.Key.Substring(0, p.Key.Length - 10), categoryPanels[myDesignsCategoryName].transform.GetChild(2).gameObject, true);
                     }
                 }
             }
@@ -189,7 +189,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
                         {
                             if (!categoryPanels.ContainsKey(newColoringPagesCategoryName))
                             {
-                                adCategory(newColoringPagesCategoryName, o as Sprite);
+                                addCategory(newColoringPagesCategoryName, o as Sprite);
                                 // Keeps "New" ahead of every other category in the overview,
                                 // including "My Designs" made earlier in this method.
                                 categoryThumbnails[newColoringPagesCategoryName].transform.SetAsFirstSibling();
@@ -197,27 +197,27 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
 
                             if (SettingsTheme.IsSimpleTheme)
                             {
-                                AdColoringPageThumbnail(o as Sprite, o.name, categoryPanels[newColoringPagesCategoryName].transform.GetChild(1).gameObject, false);
+                                AddColoringPageThumbnail(o as Sprite, o.name, categoryPanels[newColoringPagesCategoryName].transform.GetChild(1).gameObject, false);
                             }
                             else
                             {
-                                AdColoringPageThumbnail(o as Sprite, o.name, categoryPanels[newColoringPagesCategoryName].transform.GetChild(2).gameObject, false);
+                                AddColoringPageThumbnail(o as Sprite, o.name, categoryPanels[newColoringPagesCategoryName].transform.GetChild(2).gameObject, false);
                             }
                         }
                         else
                         {
                             if (!categoryPanels.ContainsKey(kvp.Value))
                             {
-                                adCategory(kvp.Value, o as Sprite);
+                                addCategory(kvp.Value, o as Sprite);
                             }
 
                             if (SettingsTheme.IsSimpleTheme)
                             {
-                                AdColoringPageThumbnail(o as Sprite, o.name, categoryPanels[kvp.Value].transform.GetChild(1).gameObject, false);
+                                AddColoringPageThumbnail(o as Sprite, o.name, categoryPanels[kvp.Value].transform.GetChild(1).gameObject, false);
                             }
                             else
                             {
-                                AdColoringPageThumbnail(o as Sprite, o.name, categoryPanels[kvp.Value].transform.GetChild(2).gameObject, false);
+                                AddColoringPageThumbnail(o as Sprite, o.name, categoryPanels[kvp.Value].transform.GetChild(2).gameObject, false);
                             }
                         }
 
@@ -229,7 +229,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
             }
         }
 
-        // Categories start on the overview; the template panel stays hidden because adCategory
+        // Categories start on the overview; the template panel stays hidden because addCategory
         // clones it.
         CategoryOverviewPanel.SetActive(true);
         CleanColoringpagePanel.SetActive(false);
@@ -244,10 +244,10 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
     /// Makes both the overview thumbnail and the hidden page panel for a category; calling it twice
     /// for one name replaces the dictionary entries and leaves the old objects in the scene.
     /// </summary>
-    private void adCategory(string name, Sprite thumbSprite)
+    private void addCategory(string name, Sprite thumbSprite)
     {
         int ImageIndex = 0;
-        categoryThumbnails[name] = (GameObject)Instantiate(CategoryThumbPrefab);
+        categoryThumbnails[name] = Instantiate(CategoryThumbPrefab);
         categoryThumbnails[name].transform.GetChild(ImageIndex).GetComponent<Image>().sprite = thumbSprite;
         categoryThumbnails[name].GetComponent<CategoryThumbnail>().CategoryName = name;
         categoryThumbnails[name].transform.SetParent(CategoryOverviewLayoutGroup.transform);
@@ -260,7 +260,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
             categoryThumbnails[name].GetComponent<LayoutElement>().minHeight = thumbSprite.rect.height / thumbSprite.rect.width * coloringpagePanelWidth;
         }         
 
-        categoryPanels[name] = (GameObject)Instantiate(CleanColoringpagePanel);
+        categoryPanels[name] = Instantiate(CleanColoringpagePanel);
         categoryPanels[name].name = name;
         categoryPanels[name].transform.SetParent(ClearColoringPagesContainer.transform);
         if (SettingsTheme.IsSimpleTheme)
@@ -284,7 +284,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
 
     /// <summary>
     /// Slides the overview out to the left and the category panel in from the right over half a
-    /// second; names not added through adCategory throw here.
+    /// second; names not added through addCategory throw here.
     /// </summary>
     public void OpenCategory(string name)
     {
@@ -377,7 +377,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
             }
         }
 
-        foreach (UnityEngine.Object ColoringTexture in coloringPageResources)
+        foreach (UnityEngine.Object resource in coloringPageResources)
         {
             // On screens shorter than smallScreenHeight, appending stops at the page cap, also
             // when the designs and sorted pages already reach past it.
@@ -387,9 +387,9 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
             }
             // The Exists check keeps pages already placed by sortedColoringPages or user designs
             // from appearing twice; non-sprite assets are skipped.
-            if (ColoringTexture.GetType() == typeof(Sprite) && !listColoringPageResources.Exists(x => x.name == ColoringTexture.name) && IsColoringPageSuitableForDevice(ColoringTexture.name))
+            if (resource.GetType() == typeof(Sprite) && !listColoringPageResources.Exists(x => x.name == resource.name) && IsColoringPageSuitableForDevice(resource.name))
             {
-                listColoringPageResources.Add(ColoringTexture as Sprite);
+                listColoringPageResources.Add(resource as Sprite);
             }
         }
 
@@ -410,10 +410,10 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
             {
                 // User designs are told apart by their name starting with the created clean page
                 // subdirectory.
-                AdColoringPageThumbnail(SpriteColoringPage, SpriteColoringPage.name, ClearColoringpageLayoutGroup, SpriteColoringPage.name.StartsWith(Singleton<SaveLoad>.Instance.SubDirectoryCreatedMandalaCleanPage));
+                AddColoringPageThumbnail(SpriteColoringPage, SpriteColoringPage.name, ClearColoringpageLayoutGroup, SpriteColoringPage.name.StartsWith(Singleton<SaveLoad>.Instance.SubDirectoryCreatedMandalaCleanPage));
                 if(SettingsTheme.ColoringPagesInBatch.ContainsKey(SpriteColoringPage.name) && isColoringPageNew(SpriteColoringPage.name))
                 {
-                    coloringThumbNails[SpriteColoringPage.name].transform.transform.GetChild(IndexNewIndicator).gameObject.SetActive(true);
+                    coloringThumbNails[SpriteColoringPage.name].transform.GetChild(IndexNewIndicator).gameObject.SetActive(true);
                 }
             }
         }
@@ -426,23 +426,23 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
     /// A repeated name overwrites the dictionary entry, leaving the earlier thumbnail in the scene
     /// but unreachable by name.
     /// </summary>
-    private void AdColoringPageThumbnail(Sprite thumbSprite, string name, GameObject parentObject, bool isCreateMandala)
+    private void AddColoringPageThumbnail(Sprite thumbSprite, string name, GameObject parentObject, bool isCreatedMandala)
     {
         int ImageIndex = 0;
 
-        coloringThumbNails[name] = (GameObject)Instantiate(ClearColoringpagePrefab);
+        coloringThumbNails[name] = Instantiate(ClearColoringpagePrefab);
         coloringThumbNails[name].transform.GetChild(ImageIndex).GetComponent<Image>().sprite = thumbSprite;
         coloringThumbNails[name].GetComponent<ColoringPageThumbnail>().ColoringPageName = name;
         coloringThumbNails[name].transform.SetParent(parentObject.transform);
         coloringThumbNails[name].SetActive(true);
         coloringThumbNails[name].GetComponent<RectTransform>().localScale = unitVector;
-        coloringThumbNails[name].GetComponent<ColoringPageThumbnail>().IsCreatedMandala = isCreateMandala;
+        coloringThumbNails[name].GetComponent<ColoringPageThumbnail>().IsCreatedMandala = isCreatedMandala;
         if(!SettingsTheme.IsSimpleTheme)
         {
             coloringThumbNails[name].GetComponent<LayoutElement>().minHeight = thumbSprite.rect.height / thumbSprite.rect.width * coloringpagePanelWidth;
         }          
 
-        if (isCreateMandala)
+        if (isCreatedMandala)
         {
             coloringThumbNails[name].GetComponent<ColoringPageThumbnail>().SetDeleteButtonForCreatedMandala();
         }
@@ -452,7 +452,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
         if (Singleton<ColoringPageStore>.Instance.ActiveStoreMode != StoreMode.AddsOnly && !Singleton<ColoringPageStore>.Instance.IsPremiumBought)
         {
             // User designs are never locked.
-            if (!SettingsTheme.unlockedColoringPages.Contains(name) && !isCreateMandala)
+            if (!SettingsTheme.unlockedColoringPages.Contains(name) && !isCreatedMandala)
             {
                 coloringThumbNails[name].GetComponent<ColoringPageThumbnail>().IsLocked = true;
             }
@@ -467,7 +467,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
     /// Called for a design made while the screen is open; expects "&lt;name&gt;_thumb.png" to
     /// exist.
     /// </summary>
-    public void AdCreatedMandalaToIndex(string name)
+    public void AddCreatedMandalaToIndex(string name)
     {
         Texture2D texture = Singleton<SaveLoad>.Instance.GetTextureFromDisk(name + "_thumb.png");
         Sprite sprite = Sprite.Create(texture, new Rect(0, 0, texture.width, texture.height), new Vector2(0.5f, 0.5f));
@@ -476,7 +476,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
         {
             if (!categoryPanels.ContainsKey(myDesignsCategoryName))
             {
-                adCategory(myDesignsCategoryName, sprite);
+                addCategory(myDesignsCategoryName, sprite);
                 // New "My Designs" goes first, then "New" is moved ahead of it, giving New, My
                 // Designs, the rest.
                 categoryThumbnails[myDesignsCategoryName].transform.SetAsFirstSibling();
@@ -493,18 +493,18 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
 
             if (SettingsTheme.IsSimpleTheme)
             {
-                AdColoringPageThumbnail(sprite, name, categoryPanels[myDesignsCategoryName].transform.GetChild(1).gameObject, true);
+                AddColoringPageThumbnail(sprite, name, categoryPanels[myDesignsCategoryName].transform.GetChild(1).gameObject, true);
             }
             else
             {
-                AdColoringPageThumbnail(sprite, name, categoryPanels[myDesignsCategoryName].transform.GetChild(2).gameObject, true);
+                AddColoringPageThumbnail(sprite, name, categoryPanels[myDesignsCategoryName].transform.GetChild(2).gameObject, true);
             }
 
             coloringThumbNails[name].transform.SetAsFirstSibling();
         }
         else
         {
-            AdColoringPageThumbnail(sprite, name, ClearColoringpageLayoutGroup, true);
+            AddColoringPageThumbnail(sprite, name, ClearColoringpageLayoutGroup, true);
             coloringThumbNails[name].transform.SetAsFirstSibling();
             // Scrolls to the top so the new design at the front can be seen.
             CleanColoringPagesScrollRect.verticalNormalizedPosition = 1f;
@@ -581,25 +581,25 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
             yield return new WaitForSeconds(1.2f);
         }      
 
-		Dictionary<String, System.DateTime> CleanFiles = Singleton<SaveLoad>.Instance.getSavedDrawingFileNames();
-		KeyValuePair<String,System.DateTime>[] sortedValues = CleanFiles.OrderByDescending(p => p.Value).ToArray ();
+		Dictionary<String, System.DateTime> savedFiles = Singleton<SaveLoad>.Instance.getSavedDrawingFileNames();
+		KeyValuePair<String,System.DateTime>[] sortedValues = savedFiles.OrderByDescending(p => p.Value).ToArray ();
 		foreach (KeyValuePair<String, System.DateTime> p in sortedValues) 
 		{
             // Keys end in a ten-character tail ("_total.png" for drawings), removed to get the
             // base path.
-            name = p.Key.Substring(0, p.Key.Length - 10);
+            savedDrawingName = p.Key.Substring(0, p.Key.Length - 10);
             ColoringPageTypes currentType;
             // Order matters: the mystery subdirectory is checked first, so a name holding several
             // markers takes the first match.
-            if (name.Contains(Singleton<SaveLoad>.Instance.SubDirectoryMystery))
+            if (savedDrawingName.Contains(Singleton<SaveLoad>.Instance.SubDirectoryMystery))
             {
                 currentType = ColoringPageTypes.LoadedMysteryPage;
             }
-            else if (name.Contains(Singleton<SaveLoad>.Instance.SubDirectoryClear))
+            else if (savedDrawingName.Contains(Singleton<SaveLoad>.Instance.SubDirectoryClear))
             {
                 currentType = ColoringPageTypes.LoadedClearPage;
             }
-            else if (name.Contains(Singleton<SaveLoad>.Instance.SubDirectoryCreatedMandalaColoredPage) || name.Contains(Singleton<SaveLoad>.Instance.SubDirectoryCreatedMandalaCleanPage))
+            else if (savedDrawingName.Contains(Singleton<SaveLoad>.Instance.SubDirectoryCreatedMandalaColoredPage) || savedDrawingName.Contains(Singleton<SaveLoad>.Instance.SubDirectoryCreatedMandalaCleanPage))
             {
                 currentType = ColoringPageTypes.ColoredLoadedMandala;
             }
@@ -607,7 +607,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
             {
                 currentType = ColoringPageTypes.LoadedColoringPage;
             }
-            AdSavedThumb(name, currentType, false);           
+            AddSavedThumb(savedDrawingName, currentType, false);           
 		}
 
 		SavedDrawingsScrollBox.SetActive(true);
@@ -622,7 +622,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
         savedDrawingsLoaded = true;
 	}
 
-	public void AdSavedThumb (string naam, ColoringPageTypes type, bool addedAfterSave)
+	public void AddSavedThumb (string naam, ColoringPageTypes type, bool addedAfterSave)
 	{
 		// A drawing with no "_total.png" is skipped with no thumbnail.
 		currentTexture = Singleton<SaveLoad>.Instance.GetTextureFromDisk(naam + "_total.png");
@@ -634,7 +634,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
         currentTexture.wrapMode = TextureWrapMode.Clamp;  
 		currentSprite = Sprite.Create(currentTexture, new Rect(0, 0, currentTexture.width, currentTexture.height), new Vector2(0.5f, 0.5f));
 
-		savedDrawingThumbnails [naam] = (GameObject)Instantiate(SavedDrawingPrefab);
+		savedDrawingThumbnails [naam] = Instantiate(SavedDrawingPrefab);
 		ColoringPageThumbnail thumb = savedDrawingThumbnails [naam].GetComponent<ColoringPageThumbnail>();
 		int ImageIndex = 0;
 		savedDrawingThumbnails [naam].transform.GetChild(ImageIndex).GetComponent<Image>().sprite = currentSprite;

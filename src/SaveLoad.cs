@@ -142,23 +142,23 @@ public class SaveLoad : Singleton<SaveLoad>
 		CanvasRectangle.width = canvasSizeX;
 		CanvasRectangle.height = canvasSizeY;
 
-		CanvasShareRectangle = new Rect((int)Mathf.RoundToInt(0.02f * canvasSizeX), (int)canvasMinY, (int)Mathf.RoundToInt(Screen.width * 0.96f), (int)Mathf.RoundToInt(Screen.height * 0.973f - canvasMinY));
+		CanvasShareRectangle = new Rect(Mathf.RoundToInt(0.02f * canvasSizeX), canvasMinY, Mathf.RoundToInt(Screen.width * 0.96f), Mathf.RoundToInt(Screen.height * 0.973f - canvasMinY));
 
 		if (canvasSizeX > canvasSizeY)
 		{
 			var adjust = Mathf.Min(0.02f * canvasSizeX, (canvasSizeX - canvasSizeY) / 2f);
-			CanvasPuzzleRectangle = new Rect((int)Mathf.RoundToInt(adjust), (int)canvasMinY, Mathf.RoundToInt(Screen.width - 2 * adjust), (int)Screen.height - canvasMinY);
+			CanvasPuzzleRectangle = new Rect(Mathf.RoundToInt(adjust), canvasMinY, Mathf.RoundToInt(Screen.width - 2 * adjust), Screen.height - canvasMinY);
 		}
 		else
 		{
 			if (((float)canvasSizeY / (float)canvasSizeX) < 1.05f)
 			{
-				var adjust = Mathf.Min(0.02f * Screen.height, (int)(canvasSizeY - canvasSizeX));
-				CanvasPuzzleRectangle = new Rect((int)0f, (int)canvasMinY, Screen.width, canvasSizeY - Mathf.RoundToInt(adjust));
+				var adjust = Mathf.Min(0.02f * Screen.height, canvasSizeY - canvasSizeX);
+				CanvasPuzzleRectangle = new Rect(0, canvasMinY, Screen.width, canvasSizeY - Mathf.RoundToInt(adjust));
 			}
 			else
 			{
-				CanvasPuzzleRectangle = new Rect((int)0f, (int)(canvasMinY + Mathf.RoundToInt(0.01f * Screen.height)), Screen.width, canvasSizeY - Mathf.RoundToInt(0.04f * Screen.height));
+				CanvasPuzzleRectangle = new Rect(0, canvasMinY + Mathf.RoundToInt(0.01f * Screen.height), Screen.width, canvasSizeY - Mathf.RoundToInt(0.04f * Screen.height));
 			}
 		}
 		savingTextureClean = new Texture2D(canvasSizeX, canvasSizeY, TextureFormat.RGB24, false)
@@ -192,7 +192,7 @@ public class SaveLoad : Singleton<SaveLoad>
 
 	public void SaveTotalDrawing()
 	{
-		var AdBackgroundToIndex = false;
+		var addToSavedIndex = false;
         bool saved = true;
         if ((!Singleton<DrawerMain>.Instance.BoolSaveNecessary) && coloringPage.CurrentType != ColoringPageTypes.CleanCreatedMandala)
         {
@@ -244,11 +244,11 @@ public class SaveLoad : Singleton<SaveLoad>
 			return;
 		}
 
-		if (!SettingsTheme.IsSimpleTheme || !(WindowManager.instance.ActivePage == "mandalacreator"))
+		if (!SettingsTheme.IsSimpleTheme || WindowManager.instance.ActivePage != "mandalacreator")
         {
             if (!SettingsTheme.IsSimpleTheme || Singleton<DrawerMain>.Instance.BoolSaveNecessary)
             {
-                AdBackgroundToIndex = true;
+                addToSavedIndex = true;
                 saved = SaveStampsAndTexts(name);
                 if (saved) saved = SaveDrawing(name);
 
@@ -276,11 +276,11 @@ public class SaveLoad : Singleton<SaveLoad>
 
         Singleton<DrawerMain>.Instance.BoolSaveNecessary = false;
 
-        if (InitColoringpageIndex.instance.SavedDrawingsLoaded && AdBackgroundToIndex)
+        if (InitColoringpageIndex.instance.SavedDrawingsLoaded && addToSavedIndex)
         {
             if (coloringPage.CurrentType == ColoringPageTypes.CleanClearPage || coloringPage.CurrentType == ColoringPageTypes.Default || coloringPage.CurrentType == ColoringPageTypes.CleanMysteryPage || coloringPage.CurrentType == ColoringPageTypes.CleanCreatedMandala || coloringPage.CurrentType == ColoringPageTypes.CleanLoadedMandala)
             {
-                InitColoringpageIndex.instance.AdSavedThumb(name, Singleton<Coloring>.Instance.CurrentType, true);
+                InitColoringpageIndex.instance.AddSavedThumb(name, Singleton<Coloring>.Instance.CurrentType, true);
             }
             else
 			{
@@ -311,11 +311,11 @@ public class SaveLoad : Singleton<SaveLoad>
 	{
         Singleton<MandalaCreator>.Instance.ShowHelperLines(false);
 
-        var differenceX = Mathf.FloorToInt(canvasSizeX / ThumbScaleFactor);
-		var differenceY = Mathf.FloorToInt(canvasSizeY / ThumbScaleFactor);
+        var thumbWidth = Mathf.FloorToInt(canvasSizeX / ThumbScaleFactor);
+		var thumbHeight = Mathf.FloorToInt(canvasSizeY / ThumbScaleFactor);
 	
 		var texture2DLarge = new Texture2D(canvasSizeX, canvasSizeY, TextureFormat.RGB24, false);
-		var texture2DSmall = new Texture2D(differenceX, differenceY, TextureFormat.RGB24, false);
+		var texture2DSmall = new Texture2D(thumbWidth, thumbHeight, TextureFormat.RGB24, false);
 
 		RenderTexture.active = renderTexture;
 		savingCamera.gameObject.SetActive(true);
@@ -353,17 +353,17 @@ public class SaveLoad : Singleton<SaveLoad>
 		// total.png
 		savingCamera.gameObject.SetActive(false);
 		var pixels = texture2DLarge.GetPixels32();
-		var pixels2 = new Color32[differenceX * differenceY];
-		for (var i = 0; i < differenceY; i++)
+		var thumbPixels = new Color32[thumbWidth * thumbHeight];
+		for (var i = 0; i < thumbHeight; i++)
 		{
-			for (var j = 0; j < differenceX; j++)
+			for (var j = 0; j < thumbWidth; j++)
 			{
-				pixels2[i * differenceX + j] = pixels[i * canvasSizeX * 3 + j * 3];
+				thumbPixels[i * thumbWidth + j] = pixels[i * canvasSizeX * ThumbScaleFactor + j * ThumbScaleFactor];
 			}
 
 		}
 	
-		texture2DSmall.SetPixels32(pixels2);
+		texture2DSmall.SetPixels32(thumbPixels);
 		texture2DSmall.Apply();
 		try 
 		{
@@ -401,13 +401,13 @@ public class SaveLoad : Singleton<SaveLoad>
 
 	public void SaveCreatedMandala()
 	{
-		var saved = SaveCreatedMandala(subDirectoryCreatedMandalaCleanPage + "/" + getNameForCreatedMandala());
+		SaveCreatedMandala(subDirectoryCreatedMandalaCleanPage + "/" + getNameForCreatedMandala());
 	}
 
 	private string getNameForCreatedMandala()
 	{
-		var nowString = Mathf.RoundToInt(UnityEngine.Random.value * 1000000000).ToString();
-		return "mandala_" + nowString;
+		var randomNumber = Mathf.RoundToInt(UnityEngine.Random.value * 1000000000).ToString();
+		return "mandala_" + randomNumber;
 	}
 
 	public bool SaveCreatedMandala(string naam)
@@ -416,18 +416,18 @@ public class SaveLoad : Singleton<SaveLoad>
 		{
 			return true;
 		}
-        var QualityupScale = 3;
+        var mandalaThumbScale = 3;
         if (Screen.height < 1200) {
-            QualityupScale = 2;
+            mandalaThumbScale = 2;
         }
 
         Singleton<ZoomContainer>.Instance.ResetZoom();
         
-		var differenceX = Mathf.FloorToInt(canvasSizeX / QualityupScale);
-		var differenceY = Mathf.FloorToInt(canvasSizeY / QualityupScale);
+		var thumbWidth = Mathf.FloorToInt(canvasSizeX / mandalaThumbScale);
+		var thumbHeight = Mathf.FloorToInt(canvasSizeY / mandalaThumbScale);
 	
 		var texture2DLarge = new Texture2D(canvasSizeX, canvasSizeY, TextureFormat.ARGB32, false);
-		var texture2DSmall = new Texture2D(differenceX, differenceY, TextureFormat.RGB24, false);
+		var texture2DSmall = new Texture2D(thumbWidth, thumbHeight, TextureFormat.RGB24, false);
 		var culMask = savingCamera.cullingMask;
 		RenderTexture.active = renderTexture;
 		savingCamera.gameObject.SetActive(true);
@@ -447,17 +447,17 @@ public class SaveLoad : Singleton<SaveLoad>
 		}
 		savingCamera.gameObject.SetActive(false);
 		var pixels = texture2DLarge.GetPixels32();
-		var pixels2 = new Color32[differenceX * differenceY];
-		for (var i = 0; i < differenceY; i++)
+		var thumbPixels = new Color32[thumbWidth * thumbHeight];
+		for (var i = 0; i < thumbHeight; i++)
 		{
-			for (var j = 0; j < differenceX; j++)
+			for (var j = 0; j < thumbWidth; j++)
 			{
-				var oldIndex = i * differenceX + j;
-				pixels2[oldIndex] = pixels[i * canvasSizeX * QualityupScale + j * QualityupScale];
-                if (pixels2[oldIndex].a == 0) pixels2[oldIndex] = Color.white;
+				var thumbIndex = i * thumbWidth + j;
+				thumbPixels[thumbIndex] = pixels[i * canvasSizeX * mandalaThumbScale + j * mandalaThumbScale];
+                if (thumbPixels[thumbIndex].a == 0) thumbPixels[thumbIndex] = Color.white;
 			}
 		}
-		texture2DSmall.SetPixels32(pixels2);
+		texture2DSmall.SetPixels32(thumbPixels);
 		texture2DSmall.Apply();
 
 		try 
@@ -473,7 +473,7 @@ public class SaveLoad : Singleton<SaveLoad>
 		DestroyImmediate(texture2DSmall);
 		GC.Collect();
 
-		InitColoringpageIndex.instance.AdCreatedMandalaToIndex(naam);
+		InitColoringpageIndex.instance.AddCreatedMandalaToIndex(naam);
 		savingCamera.cullingMask = culMask;
 		return true;
 	}
@@ -656,11 +656,11 @@ public class SaveLoad : Singleton<SaveLoad>
 		try
 		{
 			var filePaths = UnifiedIO.Directory.EnumerateFiles(SubDirectoryClear + "/");
-			foreach (var t in filePaths)
+			foreach (var fileName in filePaths)
 			{
-				if (!t.Contains("total")) continue;
+				if (!fileName.Contains("total")) continue;
 
-				drawings.Add(SubDirectoryClear + "/" + t, System.IO.File.GetLastWriteTime(UnifiedIO.SystemIO.Path.GetFullPath(SubDirectoryClear + "/" + t)));
+				drawings.Add(SubDirectoryClear + "/" + fileName, System.IO.File.GetLastWriteTime(UnifiedIO.SystemIO.Path.GetFullPath(SubDirectoryClear + "/" + fileName)));
 			}
 		}
 		catch (Exception)
@@ -670,11 +670,11 @@ public class SaveLoad : Singleton<SaveLoad>
 		try
 		{
             var filePaths = UnifiedIO.Directory.EnumerateFiles(SubDirectoryCreatedMandalaColoredPage + "/");
-			foreach (var t in filePaths)
+			foreach (var fileName in filePaths)
 			{
-				if (!t.Contains("total")) continue;
+				if (!fileName.Contains("total")) continue;
 
-                drawings.Add(SubDirectoryCreatedMandalaColoredPage + "/" + t, System.IO.File.GetLastWriteTime(UnifiedIO.SystemIO.Path.GetFullPath(SubDirectoryCreatedMandalaColoredPage + "/" + t)));
+                drawings.Add(SubDirectoryCreatedMandalaColoredPage + "/" + fileName, System.IO.File.GetLastWriteTime(UnifiedIO.SystemIO.Path.GetFullPath(SubDirectoryCreatedMandalaColoredPage + "/" + fileName)));
 			}
 		}
 		catch (Exception)
@@ -684,11 +684,11 @@ public class SaveLoad : Singleton<SaveLoad>
 		try
 		{
 			var filePaths = UnifiedIO.Directory.EnumerateFiles(string.Empty);
-			foreach (var t in filePaths)
+			foreach (var fileName in filePaths)
 			{
-				if (!t.Contains("total")) continue;
+				if (!fileName.Contains("total")) continue;
 
-				drawings.Add(t.TrimStart("/".ToCharArray()), System.IO.File.GetLastWriteTime(UnifiedIO.SystemIO.Path.GetFullPath(t)));
+				drawings.Add(fileName.TrimStart("/".ToCharArray()), System.IO.File.GetLastWriteTime(UnifiedIO.SystemIO.Path.GetFullPath(fileName)));
 			}
 		}
 		catch (Exception)
@@ -698,11 +698,11 @@ public class SaveLoad : Singleton<SaveLoad>
 		try
 		{
 			var filePaths = UnifiedIO.Directory.EnumerateFiles(SubDirectoryMystery + "/");
-			foreach (var t in filePaths)
+			foreach (var fileName in filePaths)
 			{
-				if (!t.Contains("total")) continue;
+				if (!fileName.Contains("total")) continue;
 
-				drawings.Add(SubDirectoryMystery + "/" + t, System.IO.File.GetLastWriteTime(UnifiedIO.SystemIO.Path.GetFullPath(SubDirectoryMystery + "/" + t)));
+				drawings.Add(SubDirectoryMystery + "/" + fileName, System.IO.File.GetLastWriteTime(UnifiedIO.SystemIO.Path.GetFullPath(SubDirectoryMystery + "/" + fileName)));
 			}
 		}
 		catch (Exception)
@@ -720,12 +720,12 @@ public class SaveLoad : Singleton<SaveLoad>
 		try
 		{
 			var filePaths = UnifiedIO.Directory.EnumerateFiles(SubDirectoryCreatedMandalaCleanPage + "/");
-			foreach (var t in filePaths)
+			foreach (var fileName in filePaths)
 			{
-				if (!t.Contains("mandala_"))
+				if (!fileName.Contains("mandala_"))
 					continue;
 
-				drawings.Add(SubDirectoryCreatedMandalaCleanPage + "/" + t, System.IO.File.GetLastWriteTime(UnifiedIO.SystemIO.Path.GetFullPath(SubDirectoryCreatedMandalaCleanPage + "/" + t)));
+				drawings.Add(SubDirectoryCreatedMandalaCleanPage + "/" + fileName, System.IO.File.GetLastWriteTime(UnifiedIO.SystemIO.Path.GetFullPath(SubDirectoryCreatedMandalaCleanPage + "/" + fileName)));
 			}
 		}
 		catch (Exception)
@@ -921,13 +921,13 @@ public class SaveLoad : Singleton<SaveLoad>
         }
     }
 
-	public void ToggleStampBar(bool pBool) 
+	public void ToggleStampBar(bool pActive) 
 	{
 		if (SettingsTheme.IsSimpleTheme) 
 		{
-			coloringGUICanvas.SetActive(pBool);
+			coloringGUICanvas.SetActive(pActive);
 		}
-		stampBar.SetActive(pBool);
+		stampBar.SetActive(pActive);
 
 
 	}
