@@ -153,7 +153,7 @@ public class TextManager : Singleton<TextManager> {
     private FontSelectionMode lastTextFontMode;
 
     // The state of the buttons, which modify the rotation of the text.
-    [HeaderAttribute("Font-style sprites")]
+    [Header("Font-style sprites")]
     [SerializeField]
     private Sprite boldButtonInactiveSprite;
 
@@ -455,7 +455,6 @@ public class TextManager : Singleton<TextManager> {
                 Destroy(tmpText.gameObject);
             }
         }
-        tmpText = null;
     }
 
 
@@ -574,14 +573,14 @@ public class TextManager : Singleton<TextManager> {
     public void SetFontStyle(string pButtonName, TextObject pTextObject, int pPrevFontStyle) {
 
         // Get previous fontStyle
-        int tmpCode = (int)pTextObject.TextField.fontStyle;
+        int fontStyleCode = (int)pTextObject.TextField.fontStyle;
 
         // Get the modified rotation from font-style cache.
         if (fontStyleCache.ContainsKey(pButtonName)) {
             // The cache has an entry for all eight values 0–7 of the combined Bold (1), Italic (2)
             // and Underline (4) flags. Any other style value, such as strikethrough, would throw
             // KeyNotFoundException.
-            pTextObject.TextField.fontStyle = (FontStyles) fontStyleCache[pButtonName][tmpCode];
+            pTextObject.TextField.fontStyle = (FontStyles) fontStyleCache[pButtonName][fontStyleCode];
         }
         // In some cases, the user want to de- or reactivate the deactivated text-object. The cache is unable to rotate correctly in these cases, so perform it manually.
         else if (pPrevFontStyle != -1) {
@@ -591,14 +590,14 @@ public class TextManager : Singleton<TextManager> {
         }
 
         // Set the correct sprite, shifting the fontStyleCode by accessing a subsequent fontRotation. Check this subsequent fontRotation for the text-objects margins.
-        tmpCode = (int)pTextObject.TextField.fontStyle;
+        fontStyleCode = (int)pTextObject.TextField.fontStyle;
 
         // Set the sprite, according to the chosen font rotation.
         bool boldIsActive = false;
         // These are the values 0–7 with bit 1 set: Bold.
         int[] boldFlags = { 1, 3, 7, 5, }; // Caches the styleRotations, that result in a bolded font.
         foreach (int i in boldFlags) {
-            if (i == tmpCode) {
+            if (i == fontStyleCode) {
                 boldIsActive = true;
                 break;
             }
@@ -609,7 +608,7 @@ public class TextManager : Singleton<TextManager> {
         // These are the values 0–7 with bit 2 set: Italic.
         int[] italicFlags = { 3, 7, 2, 6 }; // Caches the styleRotations, that result in italic looking font.
         foreach (int i in italicFlags) {
-            if (i == tmpCode) {
+            if (i == fontStyleCode) {
                 italicIsActive = true;
                 break;
             }
@@ -620,13 +619,13 @@ public class TextManager : Singleton<TextManager> {
         // These are the values 0–7 with bit 4 set: Underline.
         int[] underlineFlags = { 7, 6, 5, 4 }; // Caches the styleRotations, that result in an underlined font.
         foreach (int i in underlineFlags) {
-            if (i == tmpCode) {
+            if (i == fontStyleCode) {
                 underlineIsActive = true;
                 break;
             }
         }
         pTextObject.UnderlineButtonImage.sprite = underlineIsActive ? underlineButtonActiveSprite : underlineButtonInactiveSprite;
-        Singleton<Tracking>.Instance.logTextAction("Text font-style changed to: " + tmpCode + " | " + pTextObject.FontAsset.name);
+        Singleton<Tracking>.Instance.logTextAction("Text font-style changed to: " + fontStyleCode + " | " + pTextObject.FontAsset.name);
     }
 
 
@@ -656,9 +655,9 @@ public class TextManager : Singleton<TextManager> {
     /// <summary>
     /// If in texMode, this method sets the marker-extended settings in a hiding mode. This is done, because the user is not interested in this settings in textMode.
     /// </summary>
-    /// <param name="pBool">The state to wich the extended marker-settings container should be set.</param>
-    public void ShowExtendBar(bool pBool) {
-        showExtendBar.SetShown(pBool);
+    /// <param name="pShown">The state to wich the extended marker-settings container should be set.</param>
+    public void ShowExtendBar(bool pShown) {
+        showExtendBar.SetShown(pShown);
     }
 
 
@@ -684,7 +683,7 @@ public class TextManager : Singleton<TextManager> {
     /// </summary>
     /// <returns>Output if a font is available in one of the collections or if all are available.</returns>
     public bool IsFontSelectionAllowed() {
-        bool containsSpace = false;
+        bool containsSpecialCharacter = false;
         bool containsNonLatinChar = false;
 
         // Throws if no text is in edit mode.
@@ -700,13 +699,13 @@ public class TextManager : Singleton<TextManager> {
                 containsNonLatinChar = true;
             }
             else {
-                // This flag is set by any listed character other than a space, despite its name.
+                // This flag is set by any listed character other than a space.
                 if (c != ' ') {
-                    containsSpace = true;
+                    containsSpecialCharacter = true;
                 }
             }
         }
-        if (containsSpace && !containsNonLatinChar) {
+        if (containsSpecialCharacter && !containsNonLatinChar) {
             return true;
         }
 
@@ -824,17 +823,17 @@ public class TextManager : Singleton<TextManager> {
         float minButtonSize = 0.05f;
 
         float biggestDevice = 10f;
-        float maxButtonSize2 = 0.08f;
+        float maxButtonSize = 0.08f;
 
         // Screen diagonal in inches. For example, 1080×1920 at 440 dpi is about 2203 / 440 ≈ 5.0
         // inches. Screen.dpi can return 0, and then this divides by zero.
         float deviceDiagonal = (new Vector2(Screen.height, Screen.width)).magnitude / Screen.dpi;
 
         // Y = mx + b
-        float gain = (maxButtonSize2 - minButtonSize) / (biggestDevice - smallestDevice);
+        float gain = (maxButtonSize - minButtonSize) / (biggestDevice - smallestDevice);
         // Smaller screens get larger buttons. At 5.0 inches: gain ≈ 0.03 / 6.4 ≈ 0.00469, so 0.05
         // + 5.0 × 0.00469 ≈ 0.073 of the screen height.
-        float dependentScreenSize = Mathf.Clamp(minButtonSize + (biggestDevice - deviceDiagonal) * gain, minButtonSize, maxButtonSize2);
+        float dependentScreenSize = Mathf.Clamp(minButtonSize + (biggestDevice - deviceDiagonal) * gain, minButtonSize, maxButtonSize);
 
         // At a height of 1920 that gives about 140 pixels per handle.
         float pixels = Screen.height * dependentScreenSize;
@@ -883,7 +882,7 @@ public class TextManager : Singleton<TextManager> {
         fontPanelContentLatin.SetParent(textContainerParent);
 
         // create a new sizeDelta for the horizontal contentView panel
-        fontPanelContentLatin.sizeDelta = new Vector2(latinFonts.Length * fontMotherSize.x + layoutGroup.padding.horizontal - (latinFonts.Length - 1) * (- layoutGroup.spacing), fontMotherSize.y);
+        fontPanelContentLatin.sizeDelta = new Vector2(latinFonts.Length * fontMotherSize.x + layoutGroup.padding.horizontal + (latinFonts.Length - 1) * layoutGroup.spacing, fontMotherSize.y);
 
         // initialize the fontMother-templates prefab with the corresponding first (Arial)-font.
         TextMeshProUGUI textComponent = fontPanelContentLatin.transform.GetChild(0).GetChild(1).gameObject.GetComponent<TextMeshProUGUI>();
@@ -934,9 +933,9 @@ public class TextManager : Singleton<TextManager> {
     }
     #endregion
 
-    public void ToggleTextDragable(bool pBool) {
+    public void ToggleTextDragable(bool pDragable) {
         if (isTextInEditMode) {
-            textInEditMode.IsDragable = pBool;
+            textInEditMode.IsDragable = pDragable;
         }
     }
 
@@ -944,12 +943,12 @@ public class TextManager : Singleton<TextManager> {
     /// <summary>
     /// Coroutine to set the advertisement banner active/inactive via a delayed start.
     /// </summary>
-    /// <param name="pBool">The status the banner should have.</param>
+    /// <param name="pShow">The status the banner should have.</param>
     /// <param name="pSeconds">How much delay between.</param>
-    private IEnumerator ToggleAdvertisementBanner(bool pBool, float pSeconds) {
+    private IEnumerator ToggleAdvertisementBanner(bool pShow, float pSeconds) {
         // Real time is used, so the delay still runs when Time.timeScale is 0.
         yield return new WaitForSecondsRealtime(pSeconds);
-        Singleton<AdvertisingManager>.Instance.showBanner(pBool);
+        Singleton<AdvertisingManager>.Instance.showBanner(pShow);
     }
 
 
@@ -957,7 +956,6 @@ public class TextManager : Singleton<TextManager> {
     /// Toggle the correct font-template panel in dependency to the currently selected font.
     /// </summary>
     public void ToggleFontPanelContent() {
-        bool nonLatin = true;
         // Until the text has finished initializing, the panels stay as they are.
         if (textInEditMode.DoneInitializing) {
             bool isTextNonLatin = textInEditMode.IsNonLatin;
@@ -966,7 +964,7 @@ public class TextManager : Singleton<TextManager> {
                 fontPanelContentNonLatin.gameObject.SetActive(false);
 
             }
-            else if (isTextNonLatin == nonLatin) {
+            else if (isTextNonLatin) {
                 fontPanelContentNonLatin.gameObject.SetActive(true);
                 fontPanelContentLatin.gameObject.SetActive(false);
             }

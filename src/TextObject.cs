@@ -8,7 +8,7 @@ public class TextObject : MonoBehaviour
 {
     #region Getters And Setters
 
-    public UnityEngine.UI.Image FontMotherBackgroundImage { set { fontMotherBackgroundImage = value; } get { return fontMotherBackgroundImage; } }
+    public Image FontMotherBackgroundImage { set { fontMotherBackgroundImage = value; } get { return fontMotherBackgroundImage; } }
     public float ContainerRectPositionX { get { return textContainerRect.position.x; } }
     public float ContainerRectPositionY { get { return textContainerRect.position.y; } }
     public float ContainerRectRotationZ { get { return textContainerRect.eulerAngles.z; } }
@@ -157,7 +157,7 @@ public class TextObject : MonoBehaviour
     private Vector2 initialSize;
     private float doubleClickLimitToOpenKeyboard = 0.3f;
     private Vector2 fingerAndTextContainerDifference = Vector2.zero;
-    private Vector3 previousContainerPosition = Vector2.zero;
+    private Vector3 previousContainerPosition = Vector3.zero;
     private float timeWhenButtonBarAnimationBecomesExecutable;
 
     #region Unity Functions
@@ -351,7 +351,7 @@ public class TextObject : MonoBehaviour
         if (RenderedValues.x > maxSize.x)
         {
             autoSizeText = true;
-            textContainerRect.sizeDelta = new Vector3(maxSize.x, textContainerRect.sizeDelta.y);
+            textContainerRect.sizeDelta = new Vector2(maxSize.x, textContainerRect.sizeDelta.y);
             yield return null;
             SetTextContainerRectSizeDeltaToRenderedValues();
             SetRaycastCatcherSizeDeltaToRenderedValues();
@@ -442,10 +442,10 @@ public class TextObject : MonoBehaviour
     }
 
     
-    public void ToggleFontButtonBackground(bool pBool)
+    public void ToggleFontButtonBackground(bool pEnabled)
     {
         if (fontMotherBackgroundImage != null)
-            fontMotherBackgroundImage.enabled = pBool;
+            fontMotherBackgroundImage.enabled = pEnabled;
     }
 
     public void SetNewFontButtonBackground(Image pNewFontMotherBackgroundImage)
@@ -682,7 +682,7 @@ public class TextObject : MonoBehaviour
         if (pUsingFinger)
           pPosition += new Vector3(fingerAndTextContainerDifference.x, fingerAndTextContainerDifference.y, 0f);
 
-        Vector3 diffrenceBetweenPositions = pPosition - previousContainerPosition;
+        Vector3 differenceBetweenPositions = pPosition - previousContainerPosition;
         bool changeContainerX = true;
         bool changeContainerY = true;
 
@@ -690,12 +690,12 @@ public class TextObject : MonoBehaviour
         // the page border. This lets the text slide along an edge instead of getting stuck.
         foreach (Transform textBorderDetector in textBorderDetectors)
         {
-            if (textBorderDetector.position.x + diffrenceBetweenPositions.x < coloringPageBorder.x || 
-                textBorderDetector.position.x + diffrenceBetweenPositions.x > coloringPageBorder.z) 
+            if (textBorderDetector.position.x + differenceBetweenPositions.x < coloringPageBorder.x || 
+                textBorderDetector.position.x + differenceBetweenPositions.x > coloringPageBorder.z) 
                 changeContainerX = false;
 
-            if (textBorderDetector.position.y + diffrenceBetweenPositions.y < coloringPageBorder.y || 
-                textBorderDetector.position.y + diffrenceBetweenPositions.y > coloringPageBorder.w) 
+            if (textBorderDetector.position.y + differenceBetweenPositions.y < coloringPageBorder.y || 
+                textBorderDetector.position.y + differenceBetweenPositions.y > coloringPageBorder.w) 
                 changeContainerY = false;
         }
         textContainerRect.position = new Vector3(changeContainerX ? pPosition.x : previousContainerPosition.x,
@@ -722,15 +722,15 @@ public class TextObject : MonoBehaviour
         {
             if (textContainerRect.position != previousContainerPosition && timeWhenButtonBarAnimationBecomesExecutable <= Time.realtimeSinceStartup)   // Checking if position changed on resize and drag
             {
-                bool pTopCrossedBorder = false;
-                bool pBottomCrossedBorder = false;
+                bool topCrossedBorder = false;
+                bool bottomCrossedBorder = false;
 
-                CheckIfButtonBarIsOverBorder(out pTopCrossedBorder, out pBottomCrossedBorder);
-                if (!pTopCrossedBorder && !pBottomCrossedBorder)   // No reason to execute below if buttonBar is still within borders
+                CheckIfButtonBarIsOverBorder(out topCrossedBorder, out bottomCrossedBorder);
+                if (!topCrossedBorder && !bottomCrossedBorder)   // No reason to execute below if buttonBar is still within borders
                     return;
 
                 // The bar only flips if the opposite side would actually be in view.
-                if (IsOppositeButtonBarPositionInView() && ButtonBarAnimationStarted(duration, pTopCrossedBorder, pBottomCrossedBorder))
+                if (IsOppositeButtonBarPositionInView() && ButtonBarAnimationStarted(duration, topCrossedBorder, bottomCrossedBorder))
                 {
                     timeWhenButtonBarAnimationBecomesExecutable = Time.realtimeSinceStartup + duration;
                 }
@@ -750,16 +750,16 @@ public class TextObject : MonoBehaviour
         ButtonsParent.anchorMin = new Vector2(0.5f, anchor);
         ButtonsParent.anchorMax = new Vector2(0.5f, anchor);
         ButtonsParent.gameObject.SetActive(false);
-        bool pTopCrossedBorder = false;
-        bool pBottomCrossedBorder = false;
+        bool topCrossedBorder = false;
+        bool bottomCrossedBorder = false;
 
-        CheckIfButtonBarIsOverBorder(out pTopCrossedBorder, out pBottomCrossedBorder);
+        CheckIfButtonBarIsOverBorder(out topCrossedBorder, out bottomCrossedBorder);
         ButtonsParent.anchoredPosition *= -1f;
         anchor = ButtonsParent.anchoredPosition.y < 0 ? 0 : 1;
         ButtonsParent.anchorMin = new Vector2(0.5f, anchor);
         ButtonsParent.anchorMax = new Vector2(0.5f, anchor);
         ButtonsParent.gameObject.SetActive(true);
-        if (pTopCrossedBorder && pBottomCrossedBorder)
+        if (topCrossedBorder && bottomCrossedBorder)
             return false;
         else
             return true;
@@ -973,9 +973,9 @@ public class TextObject : MonoBehaviour
         TextManager.Instance.ShowSelectBar(pBar);
     }
 
-    public void ShowExtendBar(bool pBool)
+    public void ShowExtendBar(bool pShown)
     {
-        TextManager.Instance.ShowExtendBar(pBool);
+        TextManager.Instance.ShowExtendBar(pShown);
     }
 
     #region TextOutlines
@@ -989,12 +989,12 @@ public class TextObject : MonoBehaviour
 
     #region Toolset Toggle
 
-    public void ToggleToolset(bool pBool)
+    public void ToggleToolset(bool pActive)
     {
         // Calls that arrive before initialisation finishes are ignored.
         if (doneInitializing)
         {
-            toolset.SetActive(pBool);
+            toolset.SetActive(pActive);
         }
     }
 
