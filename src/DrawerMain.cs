@@ -158,7 +158,7 @@ public class DrawerMain : Singleton<DrawerMain>
                 Destroy(step.undoObject);
                 break;
             case UndoAction.Line:
-                lineDrawer.RemoveLines(step.firstPartOfLineName, step.numberOffLines);
+                lineDrawer.RemoveLines(step.firstPartOfLineName, step.numberOfLines);
                 break;
             case UndoAction.CreateStamp:
                 Singleton<ZoomContainer>.Instance.OnZoomChanged -= step.undoObject.GetComponent<StampObject>().OnZoomContainerChanged;
@@ -387,7 +387,7 @@ public class DrawerMain : Singleton<DrawerMain>
         switch (activeDrawingMode)
         {
             case DrawingModes.fill:
-                Singleton<ZoomContainer>.Instance.SetStartDragingPosition(position);
+                Singleton<ZoomContainer>.Instance.SetStartDraggingPosition(position);
                 break;
             case DrawingModes.stamp:
                 if (StampMotherTouched)
@@ -445,7 +445,7 @@ public class DrawerMain : Singleton<DrawerMain>
                 }
                 if (panning)
                 {
-                    Singleton<ZoomContainer>.Instance.HandleSingleFingerDraging(position);
+                    Singleton<ZoomContainer>.Instance.HandleSingleFingerDragging(position);
                 }
                 break;
             case DrawingModes.stamp:

@@ -528,7 +528,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
     {
         // Still blocked while the batch's release day is after the number of days since first
         // start.
-        if(SettingsTheme.ColoringPagesInBatch.ContainsKey(name) && SettingsTheme.DaysBeforeReleaseBatchOffColoringPages[SettingsTheme.ColoringPagesInBatch[name]] > Singleton<DayTool>.Instance.NumberOfDaysSinceFirstStart)
+        if(SettingsTheme.ColoringPagesInBatch.ContainsKey(name) && SettingsTheme.DaysBeforeReleaseBatchOfColoringPages[SettingsTheme.ColoringPagesInBatch[name]] > Singleton<DayTool>.Instance.NumberOfDaysSinceFirstStart)
         {
             return true;
         }
@@ -540,7 +540,7 @@ public class InitColoringpageIndex : Singleton<InitColoringpageIndex>
     {
         // New from release until DaysNewNotifierVisible days later, inclusive; blocked pages also
         // count as new, so callers check blocking first.
-        if (SettingsTheme.ColoringPagesInBatch.ContainsKey(name) && (SettingsTheme.DaysBeforeReleaseBatchOffColoringPages[SettingsTheme.ColoringPagesInBatch[name]] + SettingsTheme.DaysNewNotifierVisible) >= Singleton<DayTool>.Instance.NumberOfDaysSinceFirstStart)
+        if (SettingsTheme.ColoringPagesInBatch.ContainsKey(name) && (SettingsTheme.DaysBeforeReleaseBatchOfColoringPages[SettingsTheme.ColoringPagesInBatch[name]] + SettingsTheme.DaysNewNotifierVisible) >= Singleton<DayTool>.Instance.NumberOfDaysSinceFirstStart)
         {
             return true;
         }

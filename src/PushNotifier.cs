@@ -14,7 +14,7 @@ public static class PushNotifier
 
     public static void ScheduleNewColoringPagesAvailable()
     {
-        foreach (KeyValuePair<int, int> batch in SettingsTheme.DaysBeforeReleaseBatchOffColoringPages)
+        foreach (KeyValuePair<int, int> batch in SettingsTheme.DaysBeforeReleaseBatchOfColoringPages)
         {
             LocalNotification.Send(newColoringPagesFirstID + batch.Key, TimeSpan.FromDays(batch.Value), SettingsTheme.AppName, "New coloring pages are waiting for you!");
         }

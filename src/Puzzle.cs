@@ -63,17 +63,17 @@ public class Puzzle : MonoBehaviour {
 	void OnApplicationFocus(bool focusStatus){
 		if (focusStatus) {
 			//First route: from the canvas (after the canvas puzzle button is pushed)
-			if (busyWithPuzzleFromCanvas == true && directedToPlayStore == true && Sharing.IsPackageInstalledOnAndroid (sharingMethods.Puzzle)) {
+			if (busyWithPuzzleFromCanvas && directedToPlayStore && Sharing.IsPackageInstalledOnAndroid (sharingMethods.Puzzle)) {
 				Singleton<Tracking>.Instance.logPuzzleShare ("Popup: back from Play Store after canvas, App installed, puzzle sent");
 				Singleton<SaveLoad> .Instance.ShareOnNextFrame ("puzzle");
 			}
 			//Second route: from gallery (after picture is share for Puzzle)
-			else if (busyWithSharingFromGallery == true && directedToPlayStore == true && Sharing.IsPackageInstalledOnAndroid (sharingMethods.Puzzle)) {
+			else if (busyWithSharingFromGallery && directedToPlayStore && Sharing.IsPackageInstalledOnAndroid (sharingMethods.Puzzle)) {
 				Singleton<Tracking>.Instance.logPuzzleShare ("Popup: back from Play Store after Gallery, App installed, puzzle sent");
 				// The file name must match the one puzzleFromGallery would use: the page name plus
 				// "_share.png".
 				Sharing.ShareImageFileOnAndroidWithMethod ("Puzzle", thumbNailForPuzzle.ColoringPageName+"_share.png", sharingMethods.Puzzle);
-			} else if (directedToPlayStore == true) {
+			} else if (directedToPlayStore) {
 				Singleton<Tracking>.Instance.logPuzzleShare ("Popup: back from Play Store, App not installed");
 			}
 			busyWithSharingFromGallery = false;

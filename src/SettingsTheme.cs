@@ -150,7 +150,7 @@ public class SettingsTheme : MonoBehaviour
     };
 
     //When was the batch of coloringpages released. Give a day offset from now. Only necessary if you have batches.
-    public static Dictionary<int, int> DaysBeforeReleaseBatchOffColoringPages = new Dictionary<int, int> {
+    public static Dictionary<int, int> DaysBeforeReleaseBatchOfColoringPages = new Dictionary<int, int> {
             {1, 70},
         };
     //In which batch will the coloringpages become available.
@@ -289,7 +289,7 @@ public class SettingsTheme : MonoBehaviour
     /// </summary>
     void Start()
     {
-        if (useVanesBoy == true)
+        if (useVanesBoy)
         {
             vanes.SetActive(true);
             boy.SetActive(true);

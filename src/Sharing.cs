@@ -64,7 +64,7 @@ public static class Sharing {
 	}
 
 	public static void SetPuzzlePackage(){
-		if (packagenames.ContainsKey (sharingMethods.Puzzle) == true) {
+		if (packagenames.ContainsKey (sharingMethods.Puzzle)) {
 			packagenames [sharingMethods.Puzzle] = SettingsIni.iniSettings.puzzle_package_name;
 		} else {
 			packagenames.Add (sharingMethods.Puzzle, SettingsIni.iniSettings.puzzle_package_name);
@@ -221,9 +221,9 @@ public static class Sharing {
 		if (method == sharingMethods.Email || method == sharingMethods.General) {
 			return true;
 		}
-		AndroidJavaClass up = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
-		AndroidJavaObject ca = up.GetStatic<AndroidJavaObject> ("currentActivity");
-		AndroidJavaObject packageManager = ca.Call<AndroidJavaObject> ("getPackageManager");
+		AndroidJavaClass unityPlayer = new AndroidJavaClass ("com.unity3d.player.UnityPlayer");
+		AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject> ("currentActivity");
+		AndroidJavaObject packageManager = activity.Call<AndroidJavaObject> ("getPackageManager");
 		AndroidJavaObject launchIntent = null;
 		try {
 			launchIntent = packageManager.Call<AndroidJavaObject> ("getLaunchIntentForPackage", packagenames [method]);

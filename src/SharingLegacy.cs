@@ -72,9 +72,9 @@ public static class SharingLegacy{
 			}
 			string path = MonkeysPath.ExternalPath+"/tempshare/" + tempFilename;
 			byte[] bytes = cacheImageTexture.EncodeToJPG();
-			using (FileStream rawImage = new FileStream (path, FileMode.Create, FileAccess.Write))
+			using (FileStream pictureFile = new FileStream (path, FileMode.Create, FileAccess.Write))
 			{
-				rawImage.Write(bytes, 0, bytes.Length);
+				pictureFile.Write(bytes, 0, bytes.Length);
 			}
 			// The file must be fully written and closed by the using block before the intent is
 			// fired, or the receiving app could read a partial image.
@@ -192,9 +192,9 @@ public static class SharingLegacy{
 			return true;
 		}
 		
-		AndroidJavaClass up = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
-		AndroidJavaObject ca = up.GetStatic<AndroidJavaObject>("currentActivity");
-		AndroidJavaObject packageManager = ca.Call<AndroidJavaObject>("getPackageManager");
+		AndroidJavaClass unityPlayer = new AndroidJavaClass("com.unity3d.player.UnityPlayer");
+		AndroidJavaObject activity = unityPlayer.GetStatic<AndroidJavaObject>("currentActivity");
+		AndroidJavaObject packageManager = activity.Call<AndroidJavaObject>("getPackageManager");
 		AndroidJavaObject launchIntent = null;
 		// A missing map entry or a Java exception is swallowed and treated as not installed.
 		try {

@@ -11,17 +11,17 @@ public class Tracking : Singleton<Tracking>
 {
    
 
-    private bool isFireBaseInitialized;
+    private bool isFirebaseInitialized;
 
     void Awake()
     {
         // The check is asynchronous, so events logged before it completes are dropped, not queued.
-        FirebaseApp.CheckDependenciesAsync().ContinueWith(dependency => {
-            if (dependency.Result == DependencyStatus.Available)
+        FirebaseApp.CheckDependenciesAsync().ContinueWith(task => {
+            if (task.Result == DependencyStatus.Available)
             {
                 // Set from the continuation thread and read from the main thread. It only ever
                 // changes from false to true.
-                isFireBaseInitialized = true;
+                isFirebaseInitialized = true;
             }
         });
     }
@@ -30,7 +30,7 @@ public class Tracking : Singleton<Tracking>
     public void logIndexButtonEvent(string action)
     {
 		try{
-            if (isFireBaseInitialized && SettingsTheme.DoCollectAnalytics)
+            if (isFirebaseInitialized && SettingsTheme.DoCollectAnalytics)
 			    FirebaseAnalytics.LogEvent("Index_Button", "Button", action);
 		}
 		catch{}
@@ -47,7 +47,7 @@ public class Tracking : Singleton<Tracking>
 	public void logShareEvent(string action)
     {
 		try{
-            if (isFireBaseInitialized && SettingsTheme.DoCollectAnalytics)
+            if (isFirebaseInitialized && SettingsTheme.DoCollectAnalytics)
 			    FirebaseAnalytics.LogEvent("Share_Page", "Action", action);
 		}
 		catch{}
@@ -58,7 +58,7 @@ public class Tracking : Singleton<Tracking>
     {
         try
         {
-            if (isFireBaseInitialized && SettingsTheme.DoCollectAnalytics)
+            if (isFirebaseInitialized && SettingsTheme.DoCollectAnalytics)
                 FirebaseAnalytics.LogEvent("Show_Promo_Popup", "Promo", action);
         }
         catch { }
@@ -69,7 +69,7 @@ public class Tracking : Singleton<Tracking>
     public void logSelectColoringPageEvent(string action)
     {
 		try{
-            if (isFireBaseInitialized && SettingsTheme.DoCollectAnalytics)
+            if (isFirebaseInitialized && SettingsTheme.DoCollectAnalytics)
                 FirebaseAnalytics.LogEvent("Select_Coloringpage", "Page", action);
 		}
 		catch{}
@@ -78,7 +78,7 @@ public class Tracking : Singleton<Tracking>
 	public void logColoringPageStoreEvent(string action)
     {
 		try{
-            if (isFireBaseInitialized && SettingsTheme.DoCollectAnalytics)
+            if (isFirebaseInitialized && SettingsTheme.DoCollectAnalytics)
                 FirebaseAnalytics.LogEvent("Shop", "Action", action);
 		}
 		catch{}
@@ -100,7 +100,7 @@ public class Tracking : Singleton<Tracking>
 
 
 			try{
-                if (isFireBaseInitialized && SettingsTheme.DoCollectAnalytics)
+                if (isFirebaseInitialized && SettingsTheme.DoCollectAnalytics)
                     FirebaseAnalytics.LogEvent("Create_Mandala", "Action", action);
 			}
 			catch{}
@@ -111,7 +111,7 @@ public class Tracking : Singleton<Tracking>
 	#region puzzles
 	public void logPuzzleShare(string action){
 		try{
-            if (isFireBaseInitialized && SettingsTheme.DoCollectAnalytics)
+            if (isFirebaseInitialized && SettingsTheme.DoCollectAnalytics)
                 FirebaseAnalytics.LogEvent("Share_Puzzle", "Share", action);
 		}
 		catch{}
@@ -122,7 +122,7 @@ public class Tracking : Singleton<Tracking>
 	
 	public void logPremiumFunction(string action){
 		try{
-            if (isFireBaseInitialized && SettingsTheme.DoCollectAnalytics)
+            if (isFirebaseInitialized && SettingsTheme.DoCollectAnalytics)
                 FirebaseAnalytics.LogEvent("Premium_Function", "Function", action);
 		}
 		catch{}
@@ -141,7 +141,7 @@ public class Tracking : Singleton<Tracking>
 	public void logStampAction(string action)
     {
 		try{
-            if (isFireBaseInitialized && SettingsTheme.DoCollectAnalytics)
+            if (isFirebaseInitialized && SettingsTheme.DoCollectAnalytics)
                 FirebaseAnalytics.LogEvent("Stamp_Action", "Action", action);
 		}
 		catch {}
@@ -150,7 +150,7 @@ public class Tracking : Singleton<Tracking>
     {
 		
 		try{
-            if (isFireBaseInitialized && SettingsTheme.DoCollectAnalytics)
+            if (isFirebaseInitialized && SettingsTheme.DoCollectAnalytics)
                 FirebaseAnalytics.LogEvent("Text_Action", "Action", action);
 		}
 		catch {}
@@ -159,7 +159,7 @@ public class Tracking : Singleton<Tracking>
 	public void logRemovePencilAction(string action)
     {
 		try{
-            if (isFireBaseInitialized && SettingsTheme.DoCollectAnalytics)
+            if (isFirebaseInitialized && SettingsTheme.DoCollectAnalytics)
                 FirebaseAnalytics.LogEvent("Remove_Pencil", "Action", action);
 		}
 		catch {}
@@ -168,7 +168,7 @@ public class Tracking : Singleton<Tracking>
 	public void logColorPickerAction(string action)
     {
 		try{
-            if (isFireBaseInitialized && SettingsTheme.DoCollectAnalytics)
+            if (isFirebaseInitialized && SettingsTheme.DoCollectAnalytics)
                 FirebaseAnalytics.LogEvent("ColorPicker", "Action", action);
 		}
 		catch {}

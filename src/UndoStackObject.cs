@@ -11,7 +11,7 @@ public struct UndoStackObject
 	public UndoAction action;
 	public Color prevColor;
 	public string firstPartOfLineName;
-	public int numberOffLines;
+	public int numberOfLines;
 	public int mandalaPointsUndoCounter;
 	public bool isMirrorPencil;
 	public Vector3 prevPosition;
@@ -40,7 +40,7 @@ public struct UndoStackObject
 		prevColor = Color.white;
 		prevPosition = new Vector3(0, 0, 0);
 		firstPartOfLineName = string.Empty;
-		numberOffLines = 0;
+		numberOfLines = 0;
 		mandalaPointsUndoCounter = 0;
 		isMirrorPencil = false;
 		containerScale = Vector3.zero;
@@ -63,7 +63,7 @@ public struct UndoStackObject
 		this.prevPosition = prevPosition;
 		prevColor = Color.white;
 		firstPartOfLineName = string.Empty;
-		numberOffLines = 0;
+		numberOfLines = 0;
 		mandalaPointsUndoCounter = 0;
 		isMirrorPencil = false;
 		containerScale = Vector3.zero;
@@ -86,7 +86,7 @@ public struct UndoStackObject
 		this.prevColor = prevColor;
 		prevPosition = new Vector3(0, 0, 0);
 		firstPartOfLineName = string.Empty;
-		numberOffLines = 0;
+		numberOfLines = 0;
 		mandalaPointsUndoCounter = 0;
 		isMirrorPencil = false;
 		containerScale = Vector3.zero;
@@ -105,14 +105,14 @@ public struct UndoStackObject
 	/// Line undo has no single object; the step is identified by the shared name prefix, the line
 	/// count and the mandala point counter.
 	/// </summary>
-	public UndoStackObject(UndoAction action, string firstPartOfName, int numberOffLines, int mandalaPointsUndoCounter, bool isMirrored)
+	public UndoStackObject(UndoAction action, string firstPartOfName, int numberOfLines, int mandalaPointsUndoCounter, bool isMirrored)
 	{
 		this.undoObject = null;
 		this.action = action;
 		this.prevColor = Color.white;
 		this.prevPosition = new Vector3(0, 0, 0);
 		this.firstPartOfLineName = firstPartOfName;
-		this.numberOffLines = numberOffLines;
+		this.numberOfLines = numberOfLines;
 		this.mandalaPointsUndoCounter = mandalaPointsUndoCounter;
 		this.isMirrorPencil = isMirrored;
 		containerScale = Vector3.zero;
@@ -137,7 +137,7 @@ public struct UndoStackObject
 		this.action = action;
 		prevColor = Color.white;
 		firstPartOfLineName = string.Empty;
-		numberOffLines = 0;
+		numberOfLines = 0;
 		mandalaPointsUndoCounter = 0;
 		isMirrorPencil = false;
 		font = string.Empty;
@@ -161,7 +161,7 @@ public struct UndoStackObject
 		this.undoObject = undoObject;
 		this.action = action;
 		firstPartOfLineName = string.Empty;
-		numberOffLines = 0;
+		numberOfLines = 0;
 		mandalaPointsUndoCounter = 0;
 		isMirrorPencil = false;
 		// Unlike the other constructors, flipXY is zero here rather than one.

@@ -157,7 +157,7 @@ public class WindowManager : MonoBehaviour {
 			if (SettingsTheme.IsSimpleTheme && oldpage == "mandalacreator") {
 				// The toggles are set a frame later, after the animator has begun showing the
 				// index.
-				StartCoroutine(ActivateColorinpageHomeScreenForSimpleThemeAfterFrame());
+				StartCoroutine(ActivateColoringpageHomeScreenForSimpleThemeAfterFrame());
 			}
 			break;		
 		case "selectcoloringpage":
@@ -228,7 +228,7 @@ public class WindowManager : MonoBehaviour {
 		}
 	}
 
-	public IEnumerator ActivateColorinpageHomeScreenForSimpleThemeAfterFrame(){
+	public IEnumerator ActivateColoringpageHomeScreenForSimpleThemeAfterFrame(){
 		// Yielding a number waits a single frame; the value 2 is not a frame count.
 		yield return 2;
 		galleryButtonToggle.isOn = false;
@@ -335,7 +335,7 @@ public class WindowManager : MonoBehaviour {
 		// A clean created mandala is always saved, even when no save is flagged.
 		if(Singleton<DrawerMain>.Instance.BoolSaveNecessary || Singleton<Coloring>.Instance.CurrentType == ColoringPageTypes.CleanCreatedMandala){
 			StartCoroutine(BackAndSave ());
-		}else if(Singleton<DrawerMain>.Instance.BoolSaveNecessary == false) { // niet meer opslaan
+		}else if(!Singleton<DrawerMain>.Instance.BoolSaveNecessary) { // niet meer opslaan
 			PopupManager.instance.handlePromoPopupMoment (PromoMoment.BackToCanvas);
 			if (PopupScreen.CurrentlyOpenPopup == PopupType.none) {
 				Singleton<AdvertisingManager>.Instance.ShowInterstitial ();
@@ -486,10 +486,10 @@ public class WindowManager : MonoBehaviour {
 	#endregion
 
 	#region line drawing
-	public void SetLineTextures(Sprite tex){
+	public void SetLineTextures(Sprite sprite){
 		foreach (Image Line in GuiLineTextures) {
 			if (Line != null) {
-				Line.sprite = tex;
+				Line.sprite = sprite;
 			}
 		}
 	}

@@ -128,11 +128,11 @@ public class ZoomContainer : Singleton<ZoomContainer>
 	/// <summary>
 	/// If we use only one finger, we drag the zoomcontainer instead of zooming.
 	/// </summary>
-	public void SetStartDragingPosition(Vector3 FingerPosition)
+	public void SetStartDraggingPosition(Vector3 FingerPosition)
 	{
 		startVectorSingleFingerToZoomContainerPosition = FingerPosition - transform.localPosition; 
 	}
-	public void HandleSingleFingerDraging(Vector3 FingerPosition)
+	public void HandleSingleFingerDragging(Vector3 FingerPosition)
 	{
 
 		if (PopupScreen.CurrentlyOpenPopup != PopupType.none) {
@@ -147,7 +147,7 @@ public class ZoomContainer : Singleton<ZoomContainer>
 	}
 
 	//	Centers the object if moved beyond screen border
-	//	Called during SingleFingerDraging and Zoom
+	//	Called during SingleFingerDragging and Zoom
 	private void KeepWithinScreenBorders()
 	{
 		//	if image edge is more left then left screenborder

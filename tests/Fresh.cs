@@ -96,7 +96,7 @@ public sealed class Game
     /// <summary>Waits for the analytics: Firebase's dependency check answers on another thread, and events before it are dropped.</summary>
     public Game AnalyticsReady()
     {
-        FieldInfo ready = typeof(Tracking).GetField("isFireBaseInitialized", BindingFlags.NonPublic | BindingFlags.Instance);
+        FieldInfo ready = typeof(Tracking).GetField("isFirebaseInitialized", BindingFlags.NonPublic | BindingFlags.Instance);
         Assert.True(System.Threading.SpinWait.SpinUntil(() => (bool)ready.GetValue(Tracking.Instance), 5000));
         return this;
     }
