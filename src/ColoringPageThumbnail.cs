@@ -154,7 +154,7 @@ public class ColoringPageThumbnail : MonoBehaviour
         }
         else
         {
-            base.gameObject.GetComponent<Image>().color = this.ClickedBackColor;
+            gameObject.GetComponent<Image>().color = this.ClickedBackColor;
         }
     }
 
@@ -168,7 +168,7 @@ public class ColoringPageThumbnail : MonoBehaviour
         }
         else
         {
-            base.gameObject.GetComponent<Image>().color = this.InactiveBackColor;
+            gameObject.GetComponent<Image>().color = this.InactiveBackColor;
         }
     }
 
